@@ -196,7 +196,7 @@ namespace Paseo
 
         /// Un disco sobre el plano, centrado en el origen y con su UV repitiendo
         /// cada `repeticion` metros.
-        public static Mesh Disco(float radio, float repeticion, int lados = 64)
+        public static Mesh Disco(float radio, float repeticion = 1f, int lados = 64)
         {
             var c = new Constructor(1);
             // UVs are the x,z position divided by repeticion, so the texture tiles at a world size

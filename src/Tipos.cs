@@ -7,6 +7,4 @@ namespace Paseo {
     public interface IClicable {
         void Clic();
     }
-
-    public enum Modo { Guiado, Libre, Saltos }
 }

@@ -121,7 +121,6 @@ namespace Paseo
                 x0 = Mathf.Min(x0, p.x); x1 = Mathf.Max(x1, p.x);
                 z0 = Mathf.Min(z0, p.z); z1 = Mathf.Max(z1, p.z);
             }
-            int antes = ArbolesPos.Count;
             for (int i = 0; i < Intentos; i++)
             {
                 // Se sortean los tres números siempre, sirva o no el lugar, para que la
@@ -139,7 +138,6 @@ namespace Paseo
                 if (dc < LibreCamino || dc > Banda) continue;
                 Arbol(mundo, c, alto, mat, azar);
             }
-            Debug.Log($"[Paseo] parque: {ArbolesPos.Count - antes} árboles");
         }
 
         /// <summary>

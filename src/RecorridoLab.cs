@@ -76,10 +76,10 @@ namespace Paseo
         /// <summary>Ruta del Unix (/tmp/...) a la del Windows de Wine (Z:\tmp\...).</summary>
         static string RutaWine(string c)
         {
-            // Only absolute paths on the Linux player are changed; relative paths and other
-            // platforms pass through unchanged. Example: "/home/lab/out" becomes
+            // Only absolute paths on the Windows player (under Wine) are changed; relative paths
+            // and other platforms pass through unchanged. Example: "/home/lab/out" becomes
             // "Z:\home\lab\out".
-            if (c != null && Application.platform == RuntimePlatform.LinuxPlayer && c.StartsWith("/"))
+            if (c != null && Application.platform == RuntimePlatform.WindowsPlayer && c.StartsWith("/"))
                 c = "Z:" + c.Replace('/', '\\');
             return c;
         }
@@ -89,7 +89,7 @@ namespace Paseo
             // Applies the same conversion as RutaWine to the -labTour value.
             string c = Argumento("-labTour");
             // Los caminos Unix como /tmp/x no existen en el Windows de Wine; los pasa a Z:\tmp\x.
-            if (c != null && Application.platform == RuntimePlatform.LinuxPlayer && c.StartsWith("/"))
+            if (c != null && Application.platform == RuntimePlatform.WindowsPlayer && c.StartsWith("/"))
                 c = "Z:" + c.Replace('/', '\\');
             return c;
         }

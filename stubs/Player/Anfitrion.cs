@@ -122,7 +122,7 @@ namespace Paseo.Player
             if (cam == null) return false;
             foreach (var r in Motor.Activos<Renderer>())
             {
-                if (r.gameObject.name != nombre && r.GetComponentInParent<Transform>().name != nombre) continue;
+                if (r.gameObject.name != nombre && (r.transform.parent == null || r.transform.parent.name != nombre)) continue;
                 Vector3 p = cam.WorldToScreenPoint(r.bounds.center);
                 if (p.z <= 0) continue;
                 punto = new Vector2(p.x, p.y);

@@ -211,18 +211,22 @@ namespace UnityEngine.AI
         }
 
         /// <summary>The highest walkable, uncovered surface right at (x, z) between yMin and yMax.</summary>
-        internal static bool Suelo(float x, float z, float yMin, float yMax, out float y)
+        internal static bool Suelo(float x, float z, float yMin, float yMax, out float y) =>
+            Suelo(x, z, yMin, yMax, -1, out y, out _);
+
+        /// <summary>The same, only on pieces whose area is in the mask, and with that area.</summary>
+        internal static bool Suelo(float x, float z, float yMin, float yMax, int mascara, out float y, out int area)
         {
-            y = float.NegativeInfinity;
+            y = float.NegativeInfinity; area = 0;
             var l = En(x, z);
             if (l == null) return false;
             foreach (var t in l)
             {
-                if (!t.caminable || !t.Contiene(x, z, -1e-5f)) continue;
+                if (!t.caminable || (mascara & (1 << t.area)) == 0 || !t.Contiene(x, z, -1e-5f)) continue;
                 float h = t.Altura(x, z);
                 if (h < yMin || h > yMax || h <= y) continue;
                 if (Cubierto(new Vector3(x, h, z)) != null) continue;
-                y = h;
+                y = h; area = t.area;
             }
             return y > float.NegativeInfinity;
         }

@@ -54,7 +54,7 @@ namespace Paseo.Pruebas
 
             // 6 salas, la plaza y 2 por venir; 17 obras colgadas y 1 en el depósito.
             Assert.Contains(Exposicion.Registro, l => l.StartsWith("Log: [Paseo] Listo: 9 salas, 17 obras, camino de " +
-                Arranque.Camino.Largo.ToString("0") + " m, plaza de juegos con 6 juegos, 1 obras en el depósito, 11 voces, música de 0:02"));
+                Arranque.Camino.Largo.ToString("0") + " m, plaza de juegos con 6 juegos, 1 obras en el depósito, 10 voces, música de 0:02"));
             Assert.Contains("Warning: [Paseo] Falta la textura obras/fondo.png", Exposicion.Registro);
             Assert.Same(Texture2D.whiteTexture, Arranque.TexturasObras["c1"].fondo);
             Assert.NotSame(Texture2D.whiteTexture, Arranque.TexturasObras["c1"].impresion);

@@ -45,7 +45,7 @@ namespace Paseo.Pruebas
         {
             var rec = Plaza.Llegar();
             var m = Plaza.Jugar<Memoria>(rec, "Memoria");
-            Exposicion.Boton("4 pares");
+            Exposicion.Boton("3 pares");
             Exposicion.Esperar(0.3f);
             var cartas = Plaza.Hijo(m, "cartas");
             Transform Carta(int i) => cartas.GetChild(i);
@@ -60,7 +60,7 @@ namespace Paseo.Pruebas
 
             // Con dos distintas a la vista, una tercera las tapa enseguida y queda como primera.
             int otra = m.OtraDistinta(0);
-            int tercera = Enumerable.Range(1, 7).First(i => i != otra && i != m.ParDe(0) && i != m.ParDe(otra));
+            int tercera = Enumerable.Range(1, 5).First(i => i != otra && i != m.ParDe(0) && i != m.ParDe(otra));
             Plaza.Clic(Carta(otra).position);
             Plaza.Clic(Carta(tercera).position);
             Exposicion.Esperar(0.5f);
@@ -73,7 +73,7 @@ namespace Paseo.Pruebas
             Plaza.Clic(Carta(tercera).position);
             Exposicion.Esperar(2f);
             Assert.True(Plaza.BocaArriba(Carta(tercera)));
-            Plaza.Ve("Pares 1 de 4 · intentos 2");
+            Plaza.Ve("Pares 1 de 3 · intentos 2");
         }
 
         [Fact]

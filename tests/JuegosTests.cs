@@ -126,7 +126,7 @@ namespace Paseo.Pruebas
             Assert.True(r.Terminado && r.Faltan == 0);
             Plaza.Ve("¡Armado!");
             Plaza.Ve("4 piezas · 4 movimientos");
-            Plaza.Ve("Seguir con 6 piezas");
+            Plaza.Ve("Seguir con 8 piezas");
             Assert.NotNull(r.GetComponentInChildren<Pieza>());   // el cuadro armado, de premio
 
             // «Otra imagen» y R: otro cuadro, con las piezas otra vez desparramadas.
@@ -151,9 +151,9 @@ namespace Paseo.Pruebas
             var rec = Plaza.Llegar();
             var m = Plaza.Jugar<Memoria>(rec, "Memoria");
             Assert.Equal(12, m.Cantidad);
-            Exposicion.Boton("4 pares");
+            Exposicion.Boton("3 pares");
             Exposicion.Esperar(0.3f);
-            Assert.Equal(8, m.Cantidad);
+            Assert.Equal(6, m.Cantidad);
             var cartas = Plaza.Hijo(m, "cartas");
             Transform Carta(int i) => cartas.GetChild(i);
 
@@ -164,22 +164,22 @@ namespace Paseo.Pruebas
             Assert.True(Plaza.BocaArriba(Carta(0)) && Plaza.BocaArriba(Carta(otra)));
             Exposicion.Esperar(1.2f);
             Assert.False(Plaza.BocaArriba(Carta(0)) || Plaza.BocaArriba(Carta(otra)));
-            Plaza.Ve("Pares 0 de 4 · intentos 1");
-            for (int i = 0; i < 8; i++)
+            Plaza.Ve("Pares 0 de 3 · intentos 1");
+            for (int i = 0; i < 6; i++)
                 if (!Plaza.BocaArriba(Carta(i)))
                 { Plaza.Clic(Carta(i).position); Plaza.Clic(Carta(m.ParDe(i)).position); Exposicion.Esperar(0.5f); }
             Exposicion.Esperar(1.5f);
-            Assert.Equal(4, m.Pares);
-            Assert.True(Enumerable.Range(0, 8).All(i => Plaza.BocaArriba(Carta(i))));
+            Assert.Equal(3, m.Pares);
+            Assert.True(Enumerable.Range(0, 6).All(i => Plaza.BocaArriba(Carta(i))));
             Plaza.Ve("¡Todos los pares!");
-            Plaza.Ve("4 pares en 5 intentos");
+            Plaza.Ve("3 pares en 4 intentos");
             Plaza.Ve("Seguir con 6 pares");
 
             Exposicion.Boton("Barajar de nuevo");
             Exposicion.Esperar(0.8f);
             Assert.False(m.Terminado);
             Assert.Null(Plaza.Texto("¡Todos los pares!"));
-            Assert.False(Enumerable.Range(0, 8).Any(i => Plaza.BocaArriba(Carta(i))));
+            Assert.False(Enumerable.Range(0, 6).Any(i => Plaza.BocaArriba(Carta(i))));
             Plaza.Clic(Carta(0).position); Plaza.Clic(Carta(m.ParDe(0)).position);
             Assert.Equal(1, m.Pares);
             Exposicion.Tecla(Key.R);

@@ -235,9 +235,10 @@ namespace Paseo.Pruebas
         [Fact]
         public void LasSalasQueVienenSeMiranCerradasDesdeSuVistaConSuPanel()
         {
-            var rec = EnLaSala("9 Sala");
+            var rec = EnLaSala("8 Sala");
             var montaje = rec.Paradas[rec.ParadaActual];
-            Assert.Equal(("montaje", 9, 0), (montaje.Datos.tipo, montaje.Datos.numero, montaje.Piezas.Count));
+            Assert.Equal(("montaje", 8, 0), (montaje.Datos.tipo, montaje.Datos.numero, montaje.Piezas.Count));
+            Assert.True(Registrado("[Paseo] voz: sala-8"));                // su voz, la de su lugar en la visita
             Assert.Null(rec.Pieza);
             Assert.True(Hasta(() => Cerca(rec, montaje.Sala.Vista.transform.position) < 0.01f, 2));
             Assert.True(Muestra("Sala en montaje") && Muestra("Se está armando."));
@@ -252,7 +253,8 @@ namespace Paseo.Pruebas
             Assert.True(rec.Viajando);
             Assert.True(Hasta(() => !rec.Viajando, 30));
             var remodelacion = rec.Paradas[rec.ParadaActual];
-            Assert.Equal("remodelacion", remodelacion.Datos.tipo);
+            Assert.Equal(("remodelacion", 9), (remodelacion.Datos.tipo, remodelacion.Datos.numero));
+            Assert.True(Registrado("[Paseo] voz: sala-9"));
             Assert.True(Hasta(() => Cerca(rec, remodelacion.Sala.Vista.transform.position) < 0.01f, 2));
             Assert.True(Muestra("Sala en remodelación"));
             Pulsar("Seguir la visita");

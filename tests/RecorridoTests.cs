@@ -347,7 +347,9 @@ namespace Paseo.Pruebas
             Salto(() => Exposicion.Boton("Sala anterior"), rec.Paradas.Count - 1);
             Assert.Null(rec.Pieza);
             Assert.True(rec.Ui.SalaCerradaVisible);
-            Salto(() => Exposicion.Boton("Sala siguiente"), 0);
+            // Con la sala cerrada, la ficha y sus botones se apagan: se sigue por la barra.
+            Salto(() => Exposicion.Boton("1 Avenida"), 0);
+            Salto(() => Exposicion.Boton("Sala siguiente"), 1);
             Salto(() => Exposicion.Boton("4 El"), 3);
             Salto(() => Exposicion.Orden("arrastrar 900 360 400 360"), 4);
             Salto(() => Exposicion.Orden("arrastrar 400 360 900 360"), 3);

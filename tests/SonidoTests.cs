@@ -20,7 +20,7 @@ namespace Paseo.Pruebas
         public void ElSitioSuenaYLaMusicaSeCorreBajoLaVozDeLaSala()
         {
             Exposicion.ArrancarEnLaPrimeraSala();
-            Assert.True(Exposicion.Registrado("11 voces, música de 0:02"));
+            Assert.True(Exposicion.Registrado("10 voces, música de 0:02"));
             var ambiente = Fuente("ambiente");
             Assert.True(ambiente.isPlaying);
             Assert.Equal(24f, ambiente.clip.length, 2);
@@ -61,7 +61,7 @@ namespace Paseo.Pruebas
             Assert.True(Exposicion.Registrado("Warning: [Paseo] No se pudo cargar el audio audio/tampoco-esta.ogg"));
             Assert.False(Exposicion.Registrado("Exception"));
             // Una voz más, ninguna por la que falta, y la música que ya sonaba sigue.
-            Assert.Equal("12 voces, música de 0:02", s.Resumen);
+            Assert.Equal("11 voces, música de 0:02", s.Resumen);
             Assert.True(Fuente("audio/piano.ogg").isPlaying);
 
             s.Anunciar("despedida");

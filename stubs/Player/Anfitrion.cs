@@ -131,15 +131,16 @@ namespace Paseo.Player
             return false;
         }
 
-        /// <summary>Un texto se ve si su lienzo está prendido y ningún CanvasGroup de arriba es transparente.</summary>
-        static bool Visible(Component c)
+        /// <summary>Un texto se ve si su lienzo está prendido y ningún CanvasGroup de arriba es transparente;
+        /// un botón, además, si ninguno le quita los clics.</summary>
+        static bool Visible(Component c, bool clic = false)
         {
             var lienzo = c.GetComponentInParent<Canvas>();
             if (lienzo == null || !lienzo.enabled) return false;
             for (var t = c.transform; t != null; t = t.parent)
             {
                 var g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.alpha < 0.01f) return false;
+                if (g != null && (g.alpha < 0.01f || clic && (!g.interactable || !g.blocksRaycasts))) return false;
             }
             return true;
         }
@@ -159,7 +160,7 @@ namespace Paseo.Player
             foreach (var b in Motor.Activos<Button>())
             {
                 var t = b.GetComponentInChildren<Text>();
-                if (t == null || !t.text.Contains(texto) || !Visible(b)) continue;
+                if (t == null || !t.text.Contains(texto) || !Visible(b, true)) continue;
                 b.onClick.Invoke();
                 return;
             }

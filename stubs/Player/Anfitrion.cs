@@ -165,7 +165,7 @@ namespace Paseo.Player
                 return;
             }
             if (GUI.HayBoton(texto)) GUI.PulsarBoton(texto);
-            else salida?.WriteLine("[Player] No hay un botón visible con \"" + texto + "\"");
+            else salida.WriteLine("[Player] No hay un botón visible con \"" + texto + "\"");
         }
     }
 }

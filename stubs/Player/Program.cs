@@ -40,7 +40,12 @@ namespace Paseo.Player
                 anterior = ahora;
 
                 if (Time.realtimeSinceStartup >= seguirLeyendo && ordenes.TryTake(out var orden))
-                    seguirLeyendo = Time.realtimeSinceStartup + Anfitrion.Ordenar(orden, Console.Out);
+                {
+                    // Una orden mal escrita (una tecla que no existe, un número que falta) no corta la visita.
+                    try { seguirLeyendo = Time.realtimeSinceStartup + Anfitrion.Ordenar(orden, Console.Out); }
+                    catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+                    { Console.WriteLine("[Player] No entiendo la orden \"" + orden + "\": " + e.Message); }
+                }
                 Anfitrion.AntesDelCuadro();
                 Motor.Paso(dt);
             }

@@ -5,9 +5,7 @@ namespace UnityEngine
 {
     public enum AudioRolloffMode
     {
-        Logarithmic,
         Linear,
-        Custom,
     }
 
     /// <summary>
@@ -20,7 +18,7 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float volume { get; set; } = 1f;
         public float spatialBlend { get; set; }
-        public AudioRolloffMode rolloffMode { get; set; } = AudioRolloffMode.Logarithmic;
+        public AudioRolloffMode rolloffMode { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
         public bool mute { get; set; }
@@ -51,10 +49,8 @@ namespace UnityEngine
             }
             set
             {
-                float largo = clip != null ? clip.length : 0f;
-                float t = Mathf.Clamp(value, 0f, largo);
                 if (!ClipSonando) sonando = false;
-                desde = t; inicio = Time.time;
+                desde = value; inicio = Time.time;
             }
         }
 
@@ -75,14 +71,12 @@ namespace UnityEngine
         /// <summary>Plays the clip once over whatever the source is playing; it counts in isPlaying until it ends.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
-            if (clip == null) throw new ArgumentNullException(nameof(clip));
             finDisparos = Math.Max(finDisparos, Time.time + clip.length);
         }
 
         /// <summary>Plays the clip at a point of the world through a temporary object, destroyed once the clip has ended.</summary>
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
-            if (clip == null) throw new ArgumentNullException(nameof(clip));
             GameObject go = new GameObject("One shot audio");
             go.transform.position = position;
             AudioSource a = go.AddComponent<AudioSource>();

@@ -97,19 +97,14 @@ namespace Unity.Cinemachine
     public class CinemachineSplineDolly : MonoBehaviour
     {
         public SplineContainer Spline;
-        public SplineSettings SplineSettings = new SplineSettings { Units = PathIndexUnit.Normalized };
+        public SplineSettings SplineSettings;
         public float CameraPosition;
         public Vector3 SplineOffset;
 
         internal Vector3 Posicion()
         {
-            var s = Spline.Spline;
-            float t = CameraPosition;
-            if (SplineSettings.Units == PathIndexUnit.Distance) t = s.Largo > 0f ? CameraPosition / s.Largo : 0f;
-            else if (SplineSettings.Units == PathIndexUnit.Knot) t = s.TDeNudo(CameraPosition);
-
-            Vector3 p = Spline.EvaluatePosition(t);
-            Vector3 adelante = Spline.EvaluateTangent(t);
+            Vector3 p = Spline.EvaluatePosition(CameraPosition);
+            Vector3 adelante = Spline.EvaluateTangent(CameraPosition);
             var arriba = Spline.transform.rotation * Vector3.up;
             if (adelante.sqrMagnitude < 1e-10f) adelante = Spline.transform.rotation * Vector3.forward;
             var marco = Quaternion.LookRotation(adelante, arriba);
@@ -123,7 +118,7 @@ namespace Unity.Cinemachine
     {
         public enum OrbitStyles { Sphere }
 
-        public OrbitStyles OrbitStyle = OrbitStyles.Sphere;
+        public OrbitStyles OrbitStyle;
         public float Radius = 10f;
         public InputAxis HorizontalAxis = new InputAxis { Range = new Vector2(-180f, 180f), Wrap = true };
         public InputAxis VerticalAxis = new InputAxis { Range = new Vector2(-90f, 90f) };
@@ -144,13 +139,8 @@ namespace Unity.Cinemachine
         public Vector2 Range;
         public bool Wrap;
 
-        internal float Ajustado()
-        {
-            float min = Mathf.Min(Range.x, Range.y), max = Mathf.Max(Range.x, Range.y);
-            if (max <= min) return min;
-            if (Wrap) return min + Mathf.Repeat(Value - min, max - min);
-            return Mathf.Clamp(Value, min, max);
-        }
+        internal float Ajustado() =>
+            Wrap ? Range.x + Mathf.Repeat(Value - Range.x, Range.y - Range.x) : Mathf.Clamp(Value, Range.x, Range.y);
     }
 
     /// <summary>Aims the camera at LookAt (no damping in the stand-in).</summary>

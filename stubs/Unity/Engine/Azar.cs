@@ -1,23 +1,16 @@
 // Plain stand-in of Unity's math types (Random): not the engine, only what src/ and the stand-in call.
 namespace UnityEngine
 {
-    /// <summary>UnityEngine.Random: one shared generator, seeded from the clock unless InitState is called.</summary>
+    /// <summary>UnityEngine.Random: one shared generator, seeded from the clock.</summary>
     public static class Random
     {
-        static System.Random generador = new System.Random();
-
-        public static void InitState(int semilla) { generador = new System.Random(semilla); }
+        static readonly System.Random generador = new System.Random();
 
         /// <summary>0..1, both ends included.</summary>
         public static float value => (float)(generador.Next(0, 16777217) / 16777216.0);
 
         /// <summary>An integer from min up to max, max left out (min when they are equal).</summary>
-        public static int Range(int min, int max)
-        {
-            if (min == max) return min;
-            if (min < max) return min + (int)(generador.NextDouble() * ((long)max - min));
-            return min - (int)(generador.NextDouble() * ((long)min - max));
-        }
+        public static int Range(int min, int max) => min + (int)(generador.NextDouble() * ((long)max - min));
 
         /// <summary>A float from min to max, both ends included.</summary>
         public static float Range(float min, float max) => min + (max - min) * value;

@@ -81,14 +81,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool habilitado = true;
-
-        public bool enabled
-        {
-            get => habilitado;
-            set => habilitado = value;
-        }
-
-        internal override bool Habilitado => habilitado;
+        public bool enabled { get; set; } = true;
+        internal override bool Habilitado => enabled;
     }
 }

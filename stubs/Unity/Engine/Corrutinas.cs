@@ -15,36 +15,14 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
+    public class WaitForSecondsRealtime : YieldInstruction
     {
-        float fin = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (fin < 0f) fin = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < fin) return true;
-                fin = -1f;
-                return false;
-            }
-        }
+        internal readonly float segundos;
+        public WaitForSecondsRealtime(float time) { segundos = time; }
     }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get; protected internal set; }
-    }
+    /// <summary>The stand-in's operations are done when they are given.</summary>
+    public class AsyncOperation : YieldInstruction { }
 
     /// <summary>
     /// A running coroutine: a stack of iterators (a yielded IEnumerator runs nested) and what it
@@ -57,7 +35,7 @@ namespace UnityEngine
         internal bool terminada;
         object espera;              // lo último que se cedió
         int cuadroEspera;           // cuadro en que se cedió
-        float hasta;                // fin de WaitForSeconds (tiempo de juego)
+        float hasta;                // fin de WaitForSeconds (tiempo de juego) o de WaitForSecondsRealtime (tiempo real)
         readonly List<Coroutine> esperando = new List<Coroutine>();
 
         internal Coroutine(MonoBehaviour dueño, IEnumerator rutina)
@@ -80,12 +58,11 @@ namespace UnityEngine
             if (terminada) return false;
             switch (espera)
             {
-                case null: return Time.frameCount > cuadroEspera;
                 case WaitForEndOfFrame _: return finDeCuadro && Time.frameCount >= cuadroEspera;
                 case WaitForSeconds _: return Time.frameCount > cuadroEspera && Time.time >= hasta;
+                case WaitForSecondsRealtime _: return Time.frameCount > cuadroEspera && Time.realtimeSinceStartup >= hasta;
                 case Coroutine c: return c.terminada;
-                case CustomYieldInstruction y: return Time.frameCount > cuadroEspera && !y.keepWaiting;
-                case AsyncOperation op: return op.isDone;
+                case AsyncOperation _: return true;
                 default: return Time.frameCount > cuadroEspera;
             }
         }
@@ -115,19 +92,19 @@ namespace UnityEngine
                 object y = arriba.Current;
                 if (y is Coroutine c)
                 {
-                    if (c.terminada || ReferenceEquals(c, this)) continue;
+                    if (c.terminada) continue;
                     c.esperando.Add(this);
                     Esperar(c);
                     return;
                 }
-                if (y is CustomYieldInstruction cy && !cy.keepWaiting) continue;
-                if (y is IEnumerator anidada && !(y is CustomYieldInstruction))
+                if (y is IEnumerator anidada)
                 {
                     pila.Push(anidada);
                     continue;
                 }
                 Esperar(y);
                 if (y is WaitForSeconds w) hasta = Time.time + w.segundos;
+                if (y is WaitForSecondsRealtime wr) hasta = Time.realtimeSinceStartup + wr.segundos;
                 if (y is WaitForEndOfFrame && Motor.enFinDeCuadro) cuadroEspera = Time.frameCount + 1;
                 return;
             }

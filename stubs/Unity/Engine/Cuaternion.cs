@@ -41,8 +41,6 @@ namespace UnityEngine
                 (float)(yxW * cz - yxZ * sz));
         }
 
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
-
         /// <summary>
         /// Angles in degrees, each in 0..360, such that Euler(eulerAngles) gives this rotation.
         /// From the matrix R = Ry Rx Rz: R12 = -sin x, R10/R11 = tan z.
@@ -70,7 +68,6 @@ namespace UnityEngine
                 double ey = Math.Atan2(n01 * sx + m02 * Math.Cos(ex), n00);
                 return new Vector3(A360(ex), A360(ey), A360(ez));
             }
-            set { this = Euler(value); }
         }
 
         static float A360(double rad)
@@ -154,30 +151,23 @@ namespace UnityEngine
         public static float Angle(Quaternion a, Quaternion b)
         {
             // The turn from a to b is a⁻¹ b = (v, w); its angle is 2 atan2(|v|, |w|).
-            Quaternion d = Inverse(a) * b;
+            Quaternion d = new Quaternion(-a.x, -a.y, -a.z, a.w) * b;
             double v = Math.Sqrt((double)d.x * d.x + (double)d.y * d.y + (double)d.z * d.z);
             return (float)(2.0 * Math.Atan2(v, Math.Abs((double)d.w)) / Rad);
         }
 
-        public static Quaternion Inverse(Quaternion q)
+        public Quaternion normalized
         {
-            float n = Dot(q, q);
-            if (n < 1e-20f) return identity;
-            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+            get
+            {
+                float m = MathF.Sqrt(Dot(this, this));
+                return m < 1e-10f ? identity : new Quaternion(x / m, y / m, z / m, w / m);
+            }
         }
 
-        public Quaternion normalized => Normalize(this);
-        public void Normalize() { this = Normalize(this); }
-        public static Quaternion Normalize(Quaternion q)
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {
-            float m = MathF.Sqrt(Dot(q, q));
-            return m < 1e-10f ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
+            t = Mathf.Clamp01(t);
             double d = Dot(a, b);
             double bx = b.x, by = b.y, bz = b.z, bw = b.w;
             if (d < 0) { d = -d; bx = -bx; by = -by; bz = -bz; bw = -bw; } // the short way round
@@ -193,21 +183,6 @@ namespace UnityEngine
             }
             return new Quaternion((float)(a.x * ka + bx * kb), (float)(a.y * ka + by * kb),
                 (float)(a.z * ka + bz * kb), (float)(a.w * ka + bw * kb)).normalized;
-        }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float sg = Dot(a, b) < 0 ? -1f : 1f;
-            return new Quaternion(a.x + (sg * b.x - a.x) * t, a.y + (sg * b.y - a.y) * t,
-                a.z + (sg * b.z - a.z) * t, a.w + (sg * b.w - a.w) * t).normalized;
-        }
-
-        public static Quaternion RotateTowards(Quaternion desde, Quaternion hacia, float maxGrados)
-        {
-            float ang = Angle(desde, hacia);
-            if (ang == 0f) return hacia;
-            return SlerpUnclamped(desde, hacia, MathF.Min(1f, maxGrados / ang));
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
@@ -235,11 +210,10 @@ namespace UnityEngine
         public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
         public override bool Equals(object o) => o is Quaternion q && Equals(q);
         public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => ToString("F5");
-        public string ToString(string formato)
+        public override string ToString()
         {
             var c = CultureInfo.InvariantCulture;
-            return "(" + x.ToString(formato, c) + ", " + y.ToString(formato, c) + ", " + z.ToString(formato, c) + ", " + w.ToString(formato, c) + ")";
+            return "(" + x.ToString("F5", c) + ", " + y.ToString("F5", c) + ", " + z.ToString("F5", c) + ", " + w.ToString("F5", c) + ")";
         }
     }
 }

@@ -13,35 +13,28 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
-        public GameObject() : this("New Game Object") { }
-
-        public GameObject(string name) : this(name, null) { }
+        public GameObject(string name) : this(name, Type.EmptyTypes) { }
 
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
             Type tipoTransform = typeof(Transform);
-            if (components != null)
-                foreach (var t in components)
-                    if (t != null && typeof(Transform).IsAssignableFrom(t)) tipoTransform = t;
+            foreach (var t in components)
+                if (typeof(Transform).IsAssignableFrom(t)) tipoTransform = t;
             transform = (Transform)Activator.CreateInstance(tipoTransform, true);
             transform.gameObject = this;
             componentes.Add(transform);
             Motor.objetos.Add(this);
             Motor.componentes.Add(transform);
-            if (components != null)
-                foreach (var t in components)
-                    if (t != null && !typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+            foreach (var t in components)
+                if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type tipo)
         {
-            if (tipo == null || !typeof(Component).IsAssignableFrom(tipo) || tipo.IsAbstract)
-                throw new ArgumentException("AddComponent: tipo no válido: " + tipo);
             var c = (Component)Activator.CreateInstance(tipo, true);
             c.gameObject = this;
             componentes.Add(c);

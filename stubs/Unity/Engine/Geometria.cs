@@ -6,47 +6,22 @@ namespace UnityEngine
 {
     public struct Rect : IEquatable<Rect>
     {
-        float _x, _y, _ancho, _alto;
+        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
-        public Rect(float x, float y, float width, float height) { _x = x; _y = y; _ancho = width; _alto = height; }
-        public Rect(Vector2 posicion, Vector2 tam) : this(posicion.x, posicion.y, tam.x, tam.y) { }
+        public float x { get; }
+        public float y { get; }
+        public float width { get; }
+        public float height { get; }
+        public float xMax => MathF.Max(x, x + width);
+        public float yMax => MathF.Max(y, y + height);
 
-        public static Rect zero => new Rect(0, 0, 0, 0);
-
-        public float x { get => _x; set => _x = value; }
-        public float y { get => _y; set => _y = value; }
-        public float width { get => _ancho; set => _ancho = value; }
-        public float height { get => _alto; set => _alto = value; }
-
-        public Vector2 position { get => new Vector2(_x, _y); set { _x = value.x; _y = value.y; } }
-        public Vector2 size { get => new Vector2(_ancho, _alto); set { _ancho = value.x; _alto = value.y; } }
-        public Vector2 center
-        {
-            get => new Vector2(_x + _ancho / 2f, _y + _alto / 2f);
-            set { _x = value.x - _ancho / 2f; _y = value.y - _alto / 2f; }
-        }
-
-        // Setting a side moves only that side.
-        public float xMin { get => MathF.Min(_x, _x + _ancho); set { float m = xMax; _x = value; _ancho = m - _x; } }
-        public float yMin { get => MathF.Min(_y, _y + _alto); set { float m = yMax; _y = value; _alto = m - _y; } }
-        public float xMax { get => MathF.Max(_x, _x + _ancho); set => _ancho = value - _x; }
-        public float yMax { get => MathF.Max(_y, _y + _alto); set => _alto = value - _y; }
-        public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
-
-        /// <summary>Inside, with the low edges in and the high edges out.</summary>
-        public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-        public bool Contains(Vector3 p) => Contains(new Vector2(p.x, p.y));
-
-        public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-        public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
-        public bool Equals(Rect o) => _x.Equals(o._x) && _y.Equals(o._y) && _ancho.Equals(o._ancho) && _alto.Equals(o._alto);
+        public bool Equals(Rect o) => x.Equals(o.x) && y.Equals(o.y) && width.Equals(o.width) && height.Equals(o.height);
         public override bool Equals(object o) => o is Rect r && Equals(r);
-        public override int GetHashCode() => HashCode.Combine(_x, _y, _ancho, _alto);
+        public override int GetHashCode() => HashCode.Combine(x, y, width, height);
         public override string ToString()
         {
             var c = CultureInfo.InvariantCulture;
-            return "(x:" + _x.ToString("F2", c) + ", y:" + _y.ToString("F2", c) + ", width:" + _ancho.ToString("F2", c) + ", height:" + _alto.ToString("F2", c) + ")";
+            return "(x:" + x.ToString("F2", c) + ", y:" + y.ToString("F2", c) + ", width:" + width.ToString("F2", c) + ", height:" + height.ToString("F2", c) + ")";
         }
     }
 
@@ -57,34 +32,18 @@ namespace UnityEngine
 
         public Bounds(Vector3 center, Vector3 size) { _centro = center; _extension = size * 0.5f; }
 
-        public Vector3 center { get => _centro; set => _centro = value; }
-        public Vector3 extents { get => _extension; set => _extension = value; }
-        public Vector3 size { get => _extension * 2f; set => _extension = value * 0.5f; }
-        public Vector3 min { get => _centro - _extension; set => SetMinMax(value, max); }
-        public Vector3 max { get => _centro + _extension; set => SetMinMax(min, value); }
-
-        public void SetMinMax(Vector3 min, Vector3 max)
-        {
-            _extension = (max - min) * 0.5f;
-            _centro = min + _extension;
-        }
-
-        public bool Contains(Vector3 p)
-        {
-            Vector3 a = min, b = max;
-            return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
-        }
-
-        public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
+        public Vector3 center => _centro;
+        public Vector3 size => _extension * 2f;
+        public Vector3 min => _centro - _extension;
+        public Vector3 max => _centro + _extension;
 
         public void Encapsulate(Bounds o)
         {
-            Encapsulate(o.min);
-            Encapsulate(o.max);
+            Vector3 a = Vector3.Min(min, o.min), b = Vector3.Max(max, o.max);
+            _extension = (b - a) * 0.5f;
+            _centro = a + _extension;
         }
 
-        public static bool operator ==(Bounds a, Bounds b) => a._centro == b._centro && a._extension == b._extension;
-        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
         public bool Equals(Bounds o) => _centro.Equals(o._centro) && _extension.Equals(o._extension);
         public override bool Equals(object o) => o is Bounds b && Equals(b);
         public override int GetHashCode() => HashCode.Combine(_centro, _extension);
@@ -93,17 +52,15 @@ namespace UnityEngine
 
     public struct Ray
     {
-        Vector3 _origen, _direccion;
-
         /// <summary>The direction is kept normalized.</summary>
-        public Ray(Vector3 origin, Vector3 direction) { _origen = origin; _direccion = direction.normalized; }
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
 
-        public Vector3 origin { get => _origen; set => _origen = value; }
-        public Vector3 direction { get => _direccion; set => _direccion = value.normalized; }
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
 
-        public Vector3 GetPoint(float distancia) => _origen + _direccion * distancia;
+        public Vector3 GetPoint(float distancia) => origin + direction * distancia;
 
-        public override string ToString() => "Origin: " + _origen + ", Dir: " + _direccion;
+        public override string ToString() => "Origin: " + origin + ", Dir: " + direction;
     }
 
     /// <summary>The points p with Dot(normal, p) + distance = 0.</summary>
@@ -117,17 +74,6 @@ namespace UnityEngine
             _normal = inNormal.normalized;
             _distancia = -Vector3.Dot(_normal, inPoint);
         }
-
-        public Plane(Vector3 inNormal, float d)
-        {
-            _normal = inNormal.normalized;
-            _distancia = d;
-        }
-
-        public Vector3 normal { get => _normal; set => _normal = value; }
-        public float distance { get => _distancia; set => _distancia = value; }
-
-        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(_normal, p) + _distancia;
 
         /// <summary>
         /// Distance along the ray to the plane. False when the ray is parallel (enter 0) or the

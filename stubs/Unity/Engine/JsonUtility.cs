@@ -1,19 +1,12 @@
 // Stand-in of Unity's JsonUtility and ColorUtility: not the engine, only what src/ calls.
 using System.Globalization;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace UnityEngine
 {
     public static class JsonUtility
     {
-        static readonly JsonSerializerOptions opciones = new JsonSerializerOptions
-        {
-            IncludeFields = true,
-            AllowTrailingCommas = true,
-            ReadCommentHandling = JsonCommentHandling.Skip,
-            NumberHandling = JsonNumberHandling.AllowReadingFromString,
-        };
+        static readonly JsonSerializerOptions opciones = new JsonSerializerOptions { IncludeFields = true };
 
         /// <summary>Fills the public fields; absent fields keep their initializers.</summary>
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, opciones);
@@ -21,18 +14,12 @@ namespace UnityEngine
 
     public static class ColorUtility
     {
-        /// <summary>#RGB, #RGBA, #RRGGBB or #RRGGBBAA; false otherwise.</summary>
+        /// <summary>#RRGGBB or #RRGGBBAA; false otherwise.</summary>
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {
             color = new Color(0f, 0f, 0f, 1f);
             if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#') return false;
             string h = htmlString.Substring(1);
-            if (h.Length == 3 || h.Length == 4)
-            {
-                var largo = new System.Text.StringBuilder();
-                foreach (char ch in h) largo.Append(ch).Append(ch);
-                h = largo.ToString();
-            }
             if (h.Length != 6 && h.Length != 8) return false;
             if (!uint.TryParse(h, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out uint v)) return false;
             if (h.Length == 6) v = (v << 8) | 0xFF;

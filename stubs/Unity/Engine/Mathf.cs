@@ -8,27 +8,15 @@ namespace UnityEngine
         public const float PI = MathF.PI;
         public const float Deg2Rad = MathF.PI / 180f;
         public const float Rad2Deg = 180f / MathF.PI;
-        public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
-        public static readonly float Epsilon = float.Epsilon;
 
         public static float Abs(float f) => MathF.Abs(f);
-        public static int Abs(int i) => Math.Abs(i);
         public static float Sin(float f) => MathF.Sin(f);
         public static float Cos(float f) => MathF.Cos(f);
-        public static float Tan(float f) => MathF.Tan(f);
-        public static float Asin(float f) => MathF.Asin(f);
-        public static float Acos(float f) => MathF.Acos(f);
-        public static float Atan(float f) => MathF.Atan(f);
         public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static float Sqrt(float f) => MathF.Sqrt(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
         public static float Exp(float f) => MathF.Exp(f);
-        public static float Log(float f) => MathF.Log(f);
-        public static float Log(float f, float b) => MathF.Log(f, b);
-        public static float Log10(float f) => MathF.Log10(f);
         public static float Ceil(float f) => MathF.Ceiling(f);
-        public static float Floor(float f) => MathF.Floor(f);
         public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
         /// <summary>Nearest integer; halves go to the even one.</summary>
@@ -47,35 +35,10 @@ namespace UnityEngine
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Min(params float[] v)
         {
-            if (v.Length == 0) return 0f;
             float m = v[0];
             for (int i = 1; i < v.Length; i++) if (v[i] < m) m = v[i];
             return m;
         }
-        public static float Max(params float[] v)
-        {
-            if (v.Length == 0) return 0f;
-            float m = v[0];
-            for (int i = 1; i < v.Length; i++) if (v[i] > m) m = v[i];
-            return m;
-        }
-        public static int Min(params int[] v)
-        {
-            if (v.Length == 0) return 0;
-            int m = v[0];
-            for (int i = 1; i < v.Length; i++) if (v[i] < m) m = v[i];
-            return m;
-        }
-        public static int Max(params int[] v)
-        {
-            if (v.Length == 0) return 0;
-            int m = v[0];
-            for (int i = 1; i < v.Length; i++) if (v[i] > m) m = v[i];
-            return m;
-        }
-
-        public static bool Approximately(float a, float b) =>
-            MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), float.Epsilon * 8f);
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
@@ -92,12 +55,6 @@ namespace UnityEngine
 
         /// <summary>t wrapped into 0..largo.</summary>
         public static float Repeat(float t, float largo) => Clamp(t - MathF.Floor(t / largo) * largo, 0f, largo);
-
-        public static float PingPong(float t, float largo)
-        {
-            t = Repeat(t, largo * 2f);
-            return largo - MathF.Abs(t - largo);
-        }
 
         /// <summary>Shortest signed difference from a to b in degrees, -180..180.</summary>
         public static float DeltaAngle(float a, float b)
@@ -121,11 +78,6 @@ namespace UnityEngine
             if (-maxPaso < d && d < maxPaso) return destino;
             return MoveTowards(actual, actual + d, maxPaso);
         }
-
-        public static float SmoothDamp(float actual, float destino, ref float velocidad, float tiempo) =>
-            SmoothDamp(actual, destino, ref velocidad, tiempo, Infinity, Time.deltaTime);
-        public static float SmoothDamp(float actual, float destino, ref float velocidad, float tiempo, float maxVelocidad) =>
-            SmoothDamp(actual, destino, ref velocidad, tiempo, maxVelocidad, Time.deltaTime);
 
         /// <summary>
         /// Critically damped spring toward destino: x'' = -w²(x - destino) - 2w x', w = 2 / tiempo,
@@ -151,13 +103,9 @@ namespace UnityEngine
             return salida;
         }
 
-        public static float SmoothDampAngle(float actual, float destino, ref float velocidad, float tiempo) =>
-            SmoothDampAngle(actual, destino, ref velocidad, tiempo, Infinity, Time.deltaTime);
-        public static float SmoothDampAngle(float actual, float destino, ref float velocidad, float tiempo, float maxVelocidad) =>
-            SmoothDampAngle(actual, destino, ref velocidad, tiempo, maxVelocidad, Time.deltaTime);
         /// <summary>SmoothDamp toward the nearest turn of destino.</summary>
-        public static float SmoothDampAngle(float actual, float destino, ref float velocidad, float tiempo, float maxVelocidad, float dt) =>
-            SmoothDamp(actual, actual + DeltaAngle(actual, destino), ref velocidad, tiempo, maxVelocidad, dt);
+        public static float SmoothDampAngle(float actual, float destino, ref float velocidad, float tiempo) =>
+            SmoothDamp(actual, actual + DeltaAngle(actual, destino), ref velocidad, tiempo, float.PositiveInfinity, Time.deltaTime);
 
         /// <summary>
         /// 2D gradient noise in 0..1: at each lattice corner a hashed diagonal gradient, the corner

@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            if (routine == null) throw new ArgumentNullException(nameof(routine));
             if (destruido || !gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
@@ -27,10 +26,7 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.dueño == this) routine.Terminar();
-        }
+        public void StopCoroutine(Coroutine routine) => routine?.Terminar();
 
         // Busca los mensajes de Unity (también privados o sobrescritos) y corre Awake.
         internal void Despertar()
@@ -55,13 +51,7 @@ namespace UnityEngine
         {
             empezado = true;
             Motor.Llamar(start);
-            if (startCorrutina != null)
-            {
-                IEnumerator e = null;
-                try { e = startCorrutina(); }
-                catch (Exception ex) { Debug.LogException(ex); }
-                if (e != null && !destruido && gameObject.activeInHierarchy) StartCoroutine(e);
-            }
+            if (startCorrutina != null) StartCoroutine(startCorrutina());
         }
 
         // Listo para Update/LateUpdate/OnGUI en este momento.
@@ -103,8 +93,7 @@ namespace UnityEngine
                 for (var t = tipo; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
                     var mi = t.GetMethod(nombre, f, null, Type.EmptyTypes, null);
-                    if (mi == null || mi.IsGenericMethodDefinition) continue;
-                    if (mi.ReturnType == typeof(void) || (corrutina && mi.ReturnType == typeof(IEnumerator))) return mi;
+                    if (mi != null && (mi.ReturnType == typeof(void) || (corrutina && mi.ReturnType == typeof(IEnumerator)))) return mi;
                 }
                 return null;
             }

@@ -36,7 +36,6 @@ namespace UnityEngine
         /// or by exactly 1/captureFramerate when that is above 0.</summary>
         public static void Paso(float dt)
         {
-            if (dt < 0f) dt = 0f;
             Time.unscaledDeltaTime = dt;
             Time.realtimeSinceStartup += dt;
             Time.deltaTime = Time.captureFramerate > 0 ? 1f / Time.captureFramerate : Math.Min(dt, 1f / 3f);
@@ -114,9 +113,7 @@ namespace UnityEngine
         public static void Reiniciar()
         {
             foreach (var go in objetos.ToArray())
-                if (!go.destruido && go.transform.padre == null) go.DestruirAhora();
-            foreach (var go in objetos.ToArray()) go.DestruirAhora();
-            foreach (var c in corrutinas) c.Terminar();
+                if (go.transform.padre == null) go.DestruirAhora();
             objetos.Clear(); componentes.Clear(); comportamientos.Clear(); corrutinas.Clear();
             porDestruir.Clear();
             conDemora.Clear();
@@ -136,15 +133,11 @@ namespace UnityEngine
             string propio = typeof(Motor).Assembly.GetName().Name;
             foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (a != typeof(Motor).Assembly && !a.GetReferencedAssemblies().Any(n => n.Name == propio)) continue;
-                Type[] tipos;
-                try { tipos = a.GetTypes(); }
-                catch (ReflectionTypeLoadException e) { tipos = e.Types.Where(t => t != null).ToArray(); }
-                foreach (var t in tipos)
+                if (!a.GetReferencedAssemblies().Any(n => n.Name == propio)) continue;
+                foreach (var t in a.GetTypes())
                     foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        var at = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-                        if (at == null || at.loadType != RuntimeInitializeLoadType.AfterSceneLoad || m.GetParameters().Length != 0) continue;
+                        if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() == null) continue;
                         try { m.Invoke(null, null); }
                         catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
                     }
@@ -163,16 +156,7 @@ namespace UnityEngine
             {
                 var lista = porDestruir.ToArray();
                 porDestruir.Clear();
-                foreach (var o in lista)
-                {
-                    if (o is Transform t)
-                    {
-                        Debug.LogError("Destroying the Transform component is not permitted: destroy '" + t.name + "' instead.");
-                        t.porDestruir = false;
-                        continue;
-                    }
-                    o.DestruirAhora();
-                }
+                foreach (var o in lista) o.DestruirAhora();
             }
             Limpiar();
         }

@@ -1,6 +1,4 @@
 // Stand-in of Unity's Object: not the engine, only what src/ calls.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public partial class Object
@@ -47,28 +45,13 @@ namespace UnityEngine
         }
 
         /// <summary>Destroyed at the end of the first frame whose game time reaches now + t.</summary>
-        public static void Destroy(Object o, float t)
-        {
-            if (t <= 0f) { Destroy(o); return; }
-            if (EsNulo(o) || o.porDestruir) return;
-            Motor.PedirDestruccion(o, Time.time + t);
-        }
+        public static void Destroy(Object o, float t) => Motor.PedirDestruccion(o, Time.time + t);
 
-        public static void DontDestroyOnLoad(Object o)
-        {
-            GameObject go = o as GameObject ?? (o as Component)?.gameObject;
-            if (go == null) return;
-            go.transform.root.gameObject.persistente = true;
-        }
+        /// <summary>For a root GameObject, as src/ gives it.</summary>
+        public static void DontDestroyOnLoad(Object o) => ((GameObject)o).persistente = true;
 
         public static T FindAnyObjectByType<T>() where T : Object
         {
-            if (typeof(GameObject).IsAssignableFrom(typeof(T)))
-            {
-                foreach (var go in Motor.objetos)
-                    if (!go.destruido && go.activeInHierarchy) return go as T;
-                return null;
-            }
             foreach (var c in Motor.componentes)
                 if (!c.destruido && c is T t && c.gameObject.activeInHierarchy) return t;
             return null;

@@ -7,7 +7,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int buildIndex { get; internal set; }
-        public string name { get; internal set; }
     }
 
     public static class SceneManager
@@ -21,21 +20,12 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCountInBuildSettings => escenas.Count;
 
-        public static Scene GetActiveScene() => new Scene
-        {
-            buildIndex = activa,
-            name = activa >= 0 && activa < escenas.Count ? escenas[activa].nombre : "",
-        };
+        public static Scene GetActiveScene() => new Scene { buildIndex = activa };
 
         /// <summary>Destroys all but DontDestroyOnLoad objects and builds the scene again. During a
         /// frame it happens at the frame's end; outside a frame, at once.</summary>
         public static void LoadScene(int sceneBuildIndex)
         {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= escenas.Count)
-            {
-                Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded: it is not in the build.");
-                return;
-            }
             if (Motor.enCuadro) pendiente = sceneBuildIndex;
             else Cargar(sceneBuildIndex);
         }
@@ -53,10 +43,10 @@ namespace UnityEngine.SceneManagement
         static void Cargar(int i)
         {
             foreach (var go in Motor.objetos.ToArray())
-                if (!go.destruido && go.transform.padre == null && !go.persistente) go.DestruirAhora();
+                if (go.transform.padre == null && !go.persistente) go.DestruirAhora();
             Motor.Limpiar();
             activa = i;
-            try { escenas[i].construir?.Invoke(); }
+            try { escenas[i].construir(); }
             catch (Exception e) { Debug.LogException(e); }
         }
 
@@ -69,10 +59,6 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneUtility
     {
-        public static string GetScenePathByBuildIndex(int buildIndex)
-        {
-            if (buildIndex < 0 || buildIndex >= SceneManager.sceneCountInBuildSettings) return "";
-            return "Assets/Scenes/" + SceneManager.NombreDe(buildIndex) + ".unity";
-        }
+        public static string GetScenePathByBuildIndex(int buildIndex) => "Assets/Scenes/" + SceneManager.NombreDe(buildIndex) + ".unity";
     }
 }

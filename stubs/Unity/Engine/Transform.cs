@@ -18,39 +18,16 @@ namespace UnityEngine
 
         protected Transform() { }
 
-        public Transform parent
-        {
-            get => padre;
-            set => SetParent(value, true);
-        }
-
-        public Transform root
-        {
-            get
-            {
-                var t = this;
-                while (t.padre != null) t = t.padre;
-                return t;
-            }
-        }
-
-        public int childCount => hijos.Count;
+        public Transform parent => padre;
 
         public Transform GetChild(int index) => hijos[index];
 
         // Sobre una copia: se puede cambiar la jerarquía mientras se recorre.
         public IEnumerator GetEnumerator() => hijos.ToArray().GetEnumerator();
 
-        public void SetParent(Transform p) => SetParent(p, true);
-
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, padre)) return;
-            if (p != null && p.IsChildOf(this))
-            {
-                Debug.LogError("SetParent: '" + name + "' no puede colgar de su propio descendiente.");
-                return;
-            }
             Vector3 pos = position, escala = lossyScale;
             Quaternion rot = rotation;
             padre?.hijos.Remove(this);
@@ -63,7 +40,7 @@ namespace UnityEngine
                 Vector3 pe = p != null ? p.lossyScale : Vector3.one;
                 escalaLocal = new Vector3(Div(escala.x, pe.x), Div(escala.y, pe.y), Div(escala.z, pe.z));
             }
-            if (gameObject != null) Motor.RevisarActividad(gameObject);
+            Motor.RevisarActividad(gameObject);
         }
 
         // Lo saca de la jerarquía (al destruirse).
@@ -82,7 +59,6 @@ namespace UnityEngine
 
         public bool IsChildOf(Transform p)
         {
-            if (p is null) return false;
             for (var t = this; t != null; t = t.padre)
                 if (ReferenceEquals(t, p)) return true;
             return false;
@@ -115,11 +91,7 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value.x, value.y, value.z);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 localEulerAngles
         {
@@ -149,8 +121,6 @@ namespace UnityEngine
             Vector3 q = Inversa(rotLocal) * (enPadre - posLocal);
             return new Vector3(Div(q.x, escalaLocal.x), Div(q.y, escalaLocal.y), Div(q.z, escalaLocal.z));
         }
-
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 

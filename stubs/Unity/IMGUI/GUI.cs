@@ -9,9 +9,7 @@ namespace UnityEngine
 
     public class GUISkin
     {
-        public GUIStyle box { get; set; } = new GUIStyle();
-        public GUIStyle label { get; set; } = new GUIStyle();
-        public GUIStyle button { get; set; } = new GUIStyle();
+        public GUIStyle box { get; } = new GUIStyle();
     }
 
     public sealed class GUILayoutOption
@@ -22,7 +20,7 @@ namespace UnityEngine
     public static class GUI
     {
         public static int depth { get; set; }
-        public static GUISkin skin { get; set; } = new GUISkin();
+        public static GUISkin skin { get; } = new GUISkin();
 
         private static readonly List<string> dibujado = new List<string>();
         private static string pedido, pedidoDelCuadro;
@@ -66,7 +64,7 @@ namespace UnityEngine
             pedido = null;
             var tecla = InputSystem.Keyboard.current?.PrimeraPulsada() ?? InputSystem.Key.None;
             Event.current = tecla != InputSystem.Key.None
-                ? new Event(EventType.KeyDown, Event.Codigo(tecla))
+                ? new Event(EventType.KeyDown, tecla == InputSystem.Key.F1 ? KeyCode.F1 : KeyCode.None)
                 : new Event(EventType.Repaint, KeyCode.None);
         }
 

@@ -4,22 +4,17 @@ namespace UnityEngine.InputSystem.Controls
     public abstract class InputControl<TValue> where TValue : struct
     {
         public abstract TValue ReadValue();
-
-        // Every control made is latched at the start of each frame by its device.
-        internal abstract void Fijar();
     }
 
     // A button or key. The Player sets what it wants for the next frame; Fijar, at the start of the
     // frame, makes it the state that src/ reads during the whole frame.
-    public class ButtonControl : InputControl<float>
+    public class ButtonControl
     {
         private bool abajo, antes, sostenido;
         private int pendientes;
 
         public bool isPressed => abajo;
         public bool wasPressedThisFrame => abajo && !antes;
-
-        public override float ReadValue() => abajo ? 1f : 0f;
 
         /// <summary>Host: press for one frame (the next one), then release.</summary>
         public void Pulsar() { pendientes++; }
@@ -30,7 +25,7 @@ namespace UnityEngine.InputSystem.Controls
         /// <summary>Host: release from the next frame.</summary>
         public void Soltar() { sostenido = false; }
 
-        internal override void Fijar()
+        internal void Fijar()
         {
             antes = abajo;
             if (sostenido) { pendientes = 0; abajo = true; return; }
@@ -52,7 +47,7 @@ namespace UnityEngine.InputSystem.Controls
 
         internal void Pedir(Vector2 v) { pedido = v; }
 
-        internal override void Fijar()
+        internal void Fijar()
         {
             valor = pedido;
             if (unCuadro) pedido = Vector2.zero;

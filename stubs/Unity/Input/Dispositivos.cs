@@ -1,6 +1,5 @@
 // Stand-in of the Input System's devices (Keyboard, Mouse, Touchscreen, Gamepad): not the package,
 // only what src/ reads plus the host's calls to create them and set their state.
-using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.Utilities;
 
@@ -10,27 +9,13 @@ namespace UnityEngine.InputSystem
     // Their state, set between frames, is latched when a frame starts (Motor.AlEmpezarCuadro).
     public static class InputSystem
     {
+        static InputSystem() { Motor.AlEmpezarCuadro += Fijar; }
+
         /// <summary>Host: make a new Keyboard.current and Mouse.current, all keys up.</summary>
         public static void CrearTecladoYRaton()
         {
-            Keyboard.Crear();
-            Mouse.Crear();
-        }
-
-        /// <summary>Host: Keyboard.current and Mouse.current back to null.</summary>
-        public static void QuitarDispositivos()
-        {
-            Keyboard.current = null;
-            Mouse.current = null;
-        }
-
-        private static bool enganchado;
-
-        internal static void Enganchar()
-        {
-            if (enganchado) return;
-            enganchado = true;
-            Motor.AlEmpezarCuadro += Fijar;
+            Keyboard.current = new Keyboard();
+            Mouse.current = new Mouse();
         }
 
         private static void Fijar()
@@ -46,18 +31,10 @@ namespace UnityEngine.InputSystem
 
         private readonly ButtonControl[] teclas;
 
-        private Keyboard()
+        internal Keyboard()
         {
-            teclas = new ButtonControl[(int)Key.RightAlt + 1];
+            teclas = new ButtonControl[(int)Key.F1 + 1];
             for (int i = 0; i < teclas.Length; i++) teclas[i] = new ButtonControl();
-        }
-
-        /// <summary>Host: make a new Keyboard.current, all keys up.</summary>
-        public static Keyboard Crear()
-        {
-            InputSystem.Enganchar();
-            current = new Keyboard();
-            return current;
         }
 
         public ButtonControl this[Key key] => teclas[(int)key];
@@ -122,15 +99,7 @@ namespace UnityEngine.InputSystem
         public ButtonControl rightButton { get; } = new ButtonControl();
         public Vector2Control scroll { get; } = new Vector2Control(unCuadro: true);
 
-        private Mouse() { }
-
-        /// <summary>Host: make a new Mouse.current at (0, 0), buttons up.</summary>
-        public static Mouse Crear()
-        {
-            InputSystem.Enganchar();
-            current = new Mouse();
-            return current;
-        }
+        internal Mouse() { }
 
         /// <summary>Host: the pointer's pixel position from the next frame on (origin bottom-left).</summary>
         public void Mover(Vector2 posicion) { position.Pedir(posicion); }
@@ -150,9 +119,9 @@ namespace UnityEngine.InputSystem
     }
 
     // No touch screen in the stand-in: current stays null.
-    public class Touchscreen : Pointer
+    public class Touchscreen
     {
-        public static Touchscreen current { get; internal set; }
+        public static Touchscreen current { get; }
 
         private readonly TouchControl[] dedos = { new TouchControl(), new TouchControl() };
 
@@ -165,7 +134,7 @@ namespace UnityEngine.InputSystem
     // No gamepad in the stand-in: current stays null.
     public class Gamepad
     {
-        public static Gamepad current { get; internal set; }
+        public static Gamepad current { get; }
 
         private Gamepad() { }
 

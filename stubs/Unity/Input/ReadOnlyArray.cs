@@ -9,13 +9,8 @@ namespace UnityEngine.InputSystem.Utilities
 
         internal ReadOnlyArray(TValue[] elementos) { this.elementos = elementos; }
 
-        public int Count => elementos == null ? 0 : elementos.Length;
-
         public TValue this[int index] => elementos[index];
 
-        public IEnumerator<TValue> GetEnumerator()
-        {
-            for (int i = 0; i < Count; i++) yield return elementos[i];
-        }
+        public IEnumerator<TValue> GetEnumerator() => ((IEnumerable<TValue>)elementos).GetEnumerator();
     }
 }

@@ -5,8 +5,6 @@ namespace UnityEngine.AI
     public struct NavMeshHit
     {
         public Vector3 position { get; internal set; }
-        public bool hit { get; internal set; }
-        public float distance { get; internal set; }
         public int mask { get; internal set; }
     }
 
@@ -41,10 +39,10 @@ namespace UnityEngine.AI
         {
             if (MallaNav.Buscar(sourcePosition, maxDistance, areaMask, out var p, out int area))
             {
-                hit = new NavMeshHit { position = p, hit = true, distance = Vector3.Distance(p, sourcePosition), mask = 1 << area };
+                hit = new NavMeshHit { position = p, mask = 1 << area };
                 return true;
             }
-            hit = new NavMeshHit { position = sourcePosition, hit = false, distance = float.PositiveInfinity, mask = 0 };
+            hit = new NavMeshHit { position = sourcePosition };
             return false;
         }
 

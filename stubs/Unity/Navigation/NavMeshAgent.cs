@@ -22,12 +22,6 @@ namespace UnityEngine.AI
         public bool pathPending => false;
         public float remainingDistance => camino ? Vector3.Distance(transform.position, destino) : 0f;
 
-        public Vector3 destination
-        {
-            get => camino ? destino : transform.position;
-            set => SetDestination(value);
-        }
-
         public bool isOnNavMesh
         {
             get
@@ -65,22 +59,19 @@ namespace UnityEngine.AI
 
         /// <summary>Moves by offset over the mesh (sliding along an axis if the straight step is
         /// off it).</summary>
-        public void Move(Vector3 offset) => Avanzar(offset);
-
-        bool Avanzar(Vector3 d)
+        public void Move(Vector3 offset)
         {
             var p = transform.position;
-            foreach (var intento in new[] { new Vector3(d.x, 0f, d.z), new Vector3(d.x, 0f, 0f), new Vector3(0f, 0f, d.z) })
+            foreach (var intento in new[] { new Vector3(offset.x, 0f, offset.z), new Vector3(offset.x, 0f, 0f), new Vector3(0f, 0f, offset.z) })
             {
                 if (intento.sqrMagnitude < 1e-12f) continue;
                 var q = p + intento;
                 if (MallaNav.Suelo(q.x, q.z, p.y - Subida, p.y + Subida, out float y))
                 {
                     transform.position = new Vector3(q.x, y, q.z);
-                    return true;
+                    return;
                 }
             }
-            return false;
         }
 
         void Update()
@@ -94,7 +85,7 @@ namespace UnityEngine.AI
             float dt = Time.deltaTime;
             if (dist <= stoppingDistance || dh < 1e-5f || dt <= 0f) { velocity = Vector3.zero; return; }
             float paso = Mathf.Min(speed * dt, dist - stoppingDistance, dh);
-            Avanzar(plano / dh * paso);
+            Move(plano / dh * paso);
             velocity = (transform.position - p) / dt;
             if (updateRotation && new Vector3(velocity.x, 0f, velocity.z).sqrMagnitude > 1e-6f)
             {

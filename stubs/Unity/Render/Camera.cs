@@ -4,15 +4,14 @@ using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox, SolidColor, Depth, Nothing }
+    public enum CameraClearFlags { Skybox }
 
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;   // vertical, in degrees
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public CameraClearFlags clearFlags { get; set; }
         public bool allowMSAA { get; set; } = true;
 
         /// The first enabled camera on an active object tagged "MainCamera", or null.
@@ -27,13 +26,12 @@ namespace UnityEngine
         }
 
         float Tangente => (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180.0);
-        float Aspecto => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
+        float Aspecto => (float)Screen.width / Screen.height;
 
         /// Ray through a pixel (0,0 bottom-left), starting on the near plane.
         public Ray ScreenPointToRay(Vector3 pos)
         {
-            float w = Math.Max(1, Screen.width), h = Math.Max(1, Screen.height);
-            float nx = pos.x / w * 2f - 1f, ny = pos.y / h * 2f - 1f;
+            float nx = pos.x / Screen.width * 2f - 1f, ny = pos.y / Screen.height * 2f - 1f;
             float t = Tangente;
             var local = new Vector3(nx * t * Aspecto, ny * t, 1f);
             var rot = transform.rotation;

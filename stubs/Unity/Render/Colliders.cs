@@ -21,29 +21,27 @@ namespace UnityEngine
 
         internal abstract void CajaLocal(out Vector3 centro, out Vector3 tam);
 
-        /// First entry of the local ray o + t·d (t >= 0) into the shape, with the local normal
-        /// there. A ray starting inside a solid shape does not hit it.
-        internal abstract bool CortarLocal(Vector3 o, Vector3 d, out float t, out Vector3 normal);
+        /// First entry of the local ray o + t·d (t >= 0) into the shape. A ray starting inside a
+        /// solid shape does not hit it.
+        internal abstract bool CortarLocal(Vector3 o, Vector3 d, out float t);
 
         // Ray against a sphere, from outside only.
-        internal static bool CortarEsfera(Vector3 o, Vector3 d, Vector3 c, float r, out float t, out Vector3 normal)
+        internal static bool CortarEsfera(Vector3 o, Vector3 d, Vector3 c, float r, out float t)
         {
-            t = 0f; normal = Vector3.zero;
+            t = 0f;
             var oc = o - c;
             float a = Vector3.Dot(d, d), b = 2f * Vector3.Dot(d, oc), k = Vector3.Dot(oc, oc) - r * r;
             if (a <= 0f || k < 0f) return false;
             float disc = b * b - 4f * a * k;
             if (disc < 0f) return false;
             t = (-b - (float)Math.Sqrt(disc)) / (2f * a);
-            if (t < 0f) return false;
-            normal = (o + d * t - c) / (r > 0f ? r : 1f);
-            return true;
+            return t >= 0f;
         }
     }
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
+        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
         /// Added to an object that already shows a mesh, the box wraps that mesh.
@@ -60,11 +58,10 @@ namespace UnityEngine
 
         internal override void CajaLocal(out Vector3 c, out Vector3 s) { c = center; s = size; }
 
-        internal override bool CortarLocal(Vector3 o, Vector3 d, out float t, out Vector3 normal)
+        internal override bool CortarLocal(Vector3 o, Vector3 d, out float t)
         {
-            t = 0f; normal = Vector3.zero;
+            t = 0f;
             float entra = float.NegativeInfinity, sale = float.PositiveInfinity;
-            int ejeEntrada = -1; float signo = 0f;
             for (int i = 0; i < 3; i++)
             {
                 float oi = Geometria.Eje(o, i), di = Geometria.Eje(d, i);
@@ -77,31 +74,29 @@ namespace UnityEngine
                 }
                 float t1 = (min - oi) / di, t2 = (max - oi) / di;
                 if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > entra) { entra = t1; ejeEntrada = i; signo = di > 0f ? -1f : 1f; }
+                if (t1 > entra) entra = t1;
                 if (t2 < sale) sale = t2;
                 if (entra > sale) return false;
             }
-            if (ejeEntrada < 0 || entra < 0f) return false; // parallel everywhere, or starting inside
             t = entra;
-            normal = Geometria.ConEje(Vector3.zero, ejeEntrada, signo);
-            return true;
+            return entra >= 0f; // not parallel everywhere, nor starting inside
         }
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
+        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
 
         internal override void CajaLocal(out Vector3 c, out Vector3 s) { c = center; s = Vector3.one * (2f * Math.Abs(radius)); }
 
-        internal override bool CortarLocal(Vector3 o, Vector3 d, out float t, out Vector3 normal)
-            => CortarEsfera(o, d, center, Math.Abs(radius), out t, out normal);
+        internal override bool CortarLocal(Vector3 o, Vector3 d, out float t)
+            => CortarEsfera(o, d, center, Math.Abs(radius), out t);
     }
 
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
+        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public int direction { get; set; } = 1; // 0 X, 1 Y, 2 Z
@@ -115,9 +110,9 @@ namespace UnityEngine
             s = Geometria.ConEje(Vector3.one * (2f * r), direction, 2f * (Mitad + r));
         }
 
-        internal override bool CortarLocal(Vector3 o, Vector3 d, out float t, out Vector3 normal)
+        internal override bool CortarLocal(Vector3 o, Vector3 d, out float t)
         {
-            t = 0f; normal = Vector3.zero;
+            t = float.PositiveInfinity;
             float r = Math.Abs(radius), h = Mitad;
             int k = direction;
             var eje = Geometria.ConEje(Vector3.zero, k, 1f);
@@ -129,11 +124,8 @@ namespace UnityEngine
             float s0 = Math.Clamp(Geometria.Eje(oc, k), -h, h);
             if ((oc - eje * s0).sqrMagnitude < r * r) return false;
 
-            bool hay = false;
-            float mejor = float.PositiveInfinity;
-            Vector3 n = Vector3.zero;
-            if (CortarEsfera(o, d, a, r, out var ta, out var na) && ta < mejor) { mejor = ta; n = na; hay = true; }
-            if (CortarEsfera(o, d, b, r, out var tb, out var nb) && tb < mejor) { mejor = tb; n = nb; hay = true; }
+            if (CortarEsfera(o, d, a, r, out var ta)) t = ta;
+            if (CortarEsfera(o, d, b, r, out var tb) && tb < t) t = tb;
 
             // The straight body: a cylinder around the axis, between the two ends.
             var op = Geometria.ConEje(oc, k, 0f);
@@ -146,16 +138,10 @@ namespace UnityEngine
                 {
                     float tc = (-qb - (float)Math.Sqrt(disc)) / (2f * qa);
                     float s = Geometria.Eje(oc + d * tc, k);
-                    if (tc >= 0f && s >= -h && s <= h && tc < mejor)
-                    {
-                        mejor = tc; hay = true;
-                        n = (op + dp * tc) / (r > 0f ? r : 1f);
-                    }
+                    if (tc >= 0f && s >= -h && s <= h && tc < t) t = tc;
                 }
             }
-            if (!hay) return false;
-            t = mejor; normal = n;
-            return true;
+            return t < float.PositiveInfinity;
         }
     }
 
@@ -179,13 +165,11 @@ namespace UnityEngine
 
         /// Nearest triangle met from its front side (the side its winding faces; a mirroring
         /// transform keeps that side, as the renderer does).
-        internal override bool CortarLocal(Vector3 o, Vector3 d, out float t, out Vector3 normal)
+        internal override bool CortarLocal(Vector3 o, Vector3 d, out float t)
         {
-            t = 0f; normal = Vector3.zero;
+            t = float.PositiveInfinity;
             if (sharedMesh == null) return false;
             var v = sharedMesh.Vertices;
-            bool hay = false;
-            float mejor = float.PositiveInfinity;
             foreach (var tri in sharedMesh.Submallas)
             {
                 for (int i = 0; i + 2 < tri.Count; i += 3)
@@ -207,14 +191,10 @@ namespace UnityEngine
                     float w = Vector3.Dot(d, qv) * inv;
                     if (w < 0f || u + w > 1f) continue;
                     float tt = Vector3.Dot(e2, qv) * inv;
-                    if (tt < 0f || tt >= mejor) continue;
-                    mejor = tt; hay = true;
-                    normal = cara;
+                    if (tt >= 0f && tt < t) t = tt;
                 }
             }
-            if (!hay) return false;
-            t = mejor;
-            return true;
+            return t < float.PositiveInfinity;
         }
     }
 }

@@ -6,18 +6,10 @@ namespace UnityEngine
     /// A shader is only a name here: nothing is drawn.
     public class Shader : Object
     {
-        static readonly Dictionary<string, Shader> porNombre = new();
-
         Shader(string nombre) { name = nombre; }
 
-        /// The stand-in shader of that name (the same object each time).
-        public static Shader Find(string name)
-        {
-            if (name == null) return null;
-            if (!porNombre.TryGetValue(name, out var s) || s == null)
-                porNombre[name] = s = new Shader(name);
-            return s;
-        }
+        /// A stand-in shader of that name.
+        public static Shader Find(string name) => new Shader(name);
     }
 
     public class Material : Object
@@ -36,11 +28,10 @@ namespace UnityEngine
             foreach (var kv in source.flotantes) flotantes[kv.Key] = kv.Value;
         }
 
-        public Shader shader { get; set; }
+        public Shader shader { get; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
 
         public void SetFloat(string name, float value) => flotantes[name] = value;
-        public float GetFloat(string name) => flotantes.TryGetValue(name, out var v) ? v : 0f;
     }
 }

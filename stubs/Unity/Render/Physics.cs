@@ -9,8 +9,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public static class Physics
@@ -22,7 +20,6 @@ namespace UnityEngine
         {
             hitInfo = default;
             var dir = direction.normalized;
-            if (dir.sqrMagnitude < 0.5f || maxDistance < 0f) return false;
             bool hay = false;
             float mejor = float.PositiveInfinity;
             foreach (var col in Motor.Activos<Collider>())
@@ -32,34 +29,22 @@ namespace UnityEngine
                 var p0 = t.position;
                 Vector3 a = t.TransformPoint(Vector3.right) - p0, b = t.TransformPoint(Vector3.up) - p0,
                         c = t.TransformPoint(Vector3.forward) - p0;
-                Vector3 bc = Vector3.Cross(b, c), ca = Vector3.Cross(c, a), ab = Vector3.Cross(a, b);
-                float det = Vector3.Dot(a, bc);
+                float det = Vector3.Dot(a, Vector3.Cross(b, c));
                 if (!(Math.Abs(det) > 1e-18f) || float.IsInfinity(det)) continue; // flat or broken scale
 
                 // A unit step along the world ray is one unit of the local parameter too, since
                 // the map is affine: the local t is the world distance.
                 var lo = t.InverseTransformPoint(origin);
                 var ld = t.InverseTransformPoint(origin + dir) - lo;
-                if (!Finito(lo) || !Finito(ld)) continue;
-                if (!col.CortarLocal(lo, ld, out float dist, out var nl)) continue;
+                if (!col.CortarLocal(lo, ld, out float dist)) continue;
                 if (dist > maxDistance || dist >= mejor) continue;
                 mejor = dist; hay = true;
-                // Normals go through the inverse transpose: n.x (b×c) + n.y (c×a) + n.z (a×b).
-                var nw = (bc * nl.x + ca * nl.y + ab * nl.z) * Math.Sign(det);
-                hitInfo = new RaycastHit
-                {
-                    collider = col,
-                    point = origin + dir * dist,
-                    normal = nw.normalized,
-                    distance = dist,
-                };
+                hitInfo = new RaycastHit { collider = col, point = origin + dir * dist };
             }
             return hay;
         }
 
         /// Transforms are read directly, so there is nothing to sync.
         public static void SyncTransforms() { }
-
-        static bool Finito(Vector3 v) => float.IsFinite(v.x) && float.IsFinite(v.y) && float.IsFinite(v.z);
     }
 }

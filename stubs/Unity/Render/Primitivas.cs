@@ -14,21 +14,12 @@ namespace UnityEngine
             var go = new GameObject(type.ToString());
             go.AddComponent<MeshFilter>().sharedMesh = Primitivas.Malla(type);
             go.AddComponent<MeshRenderer>().sharedMaterial = Primitivas.MaterialBase;
+            // Each collider's defaults fit its shape; the cylinder's is a capsule of its height and width.
             switch (type)
             {
-                case PrimitiveType.Cube:
-                    var caja = go.AddComponent<BoxCollider>();
-                    caja.center = Vector3.zero; caja.size = Vector3.one;
-                    break;
-                case PrimitiveType.Sphere:
-                    var esfera = go.AddComponent<SphereCollider>();
-                    esfera.center = Vector3.zero; esfera.radius = 0.5f;
-                    break;
-                case PrimitiveType.Cylinder:
-                    // The cylinder's collider is a capsule of its height and width.
-                    var capsula = go.AddComponent<CapsuleCollider>();
-                    capsula.center = Vector3.zero; capsula.radius = 0.5f; capsula.height = 2f; capsula.direction = 1;
-                    break;
+                case PrimitiveType.Cube: go.AddComponent<BoxCollider>(); break;
+                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
+                case PrimitiveType.Cylinder: go.AddComponent<CapsuleCollider>(); break;
             }
             return go;
         }
@@ -163,7 +154,6 @@ namespace UnityEngine
                 m.SetVertices(v);
                 m.SetNormals(n);
                 m.SetUVs(0, uv);
-                m.subMeshCount = 1;
                 m.SetTriangles(t, 0);
                 m.RecalculateBounds();
                 return m;

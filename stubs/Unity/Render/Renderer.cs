@@ -20,14 +20,14 @@ namespace UnityEngine
             set
             {
                 if (materiales.Length == 0) materiales = new[] { value };
-                else { var copia = (Material[])materiales.Clone(); copia[0] = value; materiales = copia; }
+                else materiales[0] = value;
             }
         }
 
         public Material[] sharedMaterials
         {
             get => (Material[])materiales.Clone();
-            set => materiales = value == null ? new Material[0] : (Material[])value.Clone();
+            set => materiales = (Material[])value.Clone();
         }
 
         /// World box around what it draws: its mesh's box carried through the transform.
@@ -35,25 +35,13 @@ namespace UnityEngine
         {
             get
             {
-                var malla = MallaLocal;
-                if (malla == null) return new Bounds(transform.position, Vector3.zero);
-                var b = malla.bounds;
+                var f = GetComponent<MeshFilter>();
+                if (f == null || f.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
+                var b = f.sharedMesh.bounds;
                 return Geometria.CajaMundo(transform, b.center, b.size);
             }
         }
-
-        internal virtual Mesh MallaLocal => null;
     }
 
-    public class MeshRenderer : Renderer
-    {
-        internal override Mesh MallaLocal
-        {
-            get
-            {
-                var f = GetComponent<MeshFilter>();
-                return f != null ? f.sharedMesh : null;
-            }
-        }
-    }
+    public class MeshRenderer : Renderer { }
 }

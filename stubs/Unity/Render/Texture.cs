@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public enum TextureFormat { RGBA32 }
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Bilinear, Trilinear }
 
     public class Texture : Object
     {
@@ -21,12 +21,9 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         int ancho, alto;
-        Color32[] pixeles;
+        internal Color32[] pixeles;
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        {
-            Redimensionar(width, height);
-        }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => Redimensionar(width, height);
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
             : this(width, height, textureFormat, mipChain) { }
@@ -52,7 +49,6 @@ namespace UnityEngine
 
         internal void Redimensionar(int w, int h)
         {
-            if (w < 0 || h < 0) throw new ArgumentException("tamaño de textura negativo");
             ancho = w; alto = h;
             pixeles = new Color32[w * h];
         }
@@ -60,24 +56,13 @@ namespace UnityEngine
         /// Rows bottom-up: index y * width + x.
         public Color32[] GetPixels32() => (Color32[])pixeles.Clone();
 
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length != pixeles.Length)
-                throw new ArgumentException("SetPixels32: la cantidad de píxeles no coincide con la textura");
-            Array.Copy(colors, pixeles, pixeles.Length);
-        }
+        public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixeles, pixeles.Length);
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= ancho || y >= alto) return;
-            pixeles[y * ancho + x] = color;
-        }
+        public void SetPixel(int x, int y, Color color) => pixeles[y * ancho + x] = color;
 
         // Pixels are already where they are read from: nothing to upload.
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        internal Color32[] Pixeles => pixeles;
     }
 
     public static class ImageConversion
@@ -88,15 +73,12 @@ namespace UnityEngine
         /// bottom-up. False (texture untouched) when the data cannot be decoded.
         public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
         {
-            if (tex == null) throw new ArgumentNullException(nameof(tex));
-            if (data == null || data.Length == 0) return false;
             ImageResult img;
             try { img = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha); }
             catch (Exception) { return false; }
-            if (img == null || img.Data == null) return false;
             int w = img.Width, h = img.Height;
             tex.Redimensionar(w, h);
-            var px = tex.Pixeles;
+            var px = tex.pixeles;
             var d = img.Data;
             for (int y = 0; y < h; y++)
             {

@@ -11,6 +11,7 @@ namespace UnityEngine
     public class WebCamTexture : Texture
     {
         readonly int anchoPedido, altoPedido;
+        bool enMarcha;
 
         public static WebCamDevice[] devices =>
             new[] { new WebCamDevice { name = "Cámara de reemplazo", isFrontFacing = true } };
@@ -18,18 +19,16 @@ namespace UnityEngine
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
         {
             name = deviceName;
-            anchoPedido = requestedWidth > 0 ? requestedWidth : 640;
-            altoPedido = requestedHeight > 0 ? requestedHeight : 480;
+            anchoPedido = requestedWidth;
+            altoPedido = requestedHeight;
         }
 
-        public bool isPlaying { get; private set; }
-
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() => enMarcha = true;
+        public void Stop() => enMarcha = false;
 
         // 16x16 until frames arrive, then the asked size.
-        public override int width => isPlaying ? anchoPedido : 16;
-        public override int height => isPlaying ? altoPedido : 16;
+        public override int width => enMarcha ? anchoPedido : 16;
+        public override int height => enMarcha ? altoPedido : 16;
 
         public int videoRotationAngle => 0;
         public bool videoVerticallyMirrored => false;
@@ -42,18 +41,11 @@ namespace UnityEngine
         }
     }
 
-    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+    public enum UserAuthorization { WebCam = 1 }
 
     public partial class Application
     {
         /// Granted at once: the operation is already done.
-        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) => new AutorizacionConcedida();
-
-        public static bool HasUserAuthorization(UserAuthorization mode) => true;
-
-        sealed class AutorizacionConcedida : AsyncOperation
-        {
-            public AutorizacionConcedida() { isDone = true; }
-        }
+        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) => new AsyncOperation();
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in of Unity's Splines package: not the package, only what src/ calls.
-// A closed (or open) curve of cubic Bezier segments through the knots, with automatic smooth
+// A closed curve of cubic Bezier segments through the knots (src/ closes it), with automatic smooth
 // tangents, evaluated by a parameter t in 0..1 proportional to the length along the curve.
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace UnityEngine.Splines
     public enum TangentMode { AutoSmooth }
 
     /// <summary>What a position on a spline is counted in (used by the Cinemachine dolly).</summary>
-    public enum PathIndexUnit { Distance, Normalized, Knot }
+    public enum PathIndexUnit { Normalized }
 
     public struct BezierKnot
     {
@@ -25,14 +25,11 @@ namespace UnityEngine.Splines
         const int PorTramo = 64;
 
         readonly List<Vector3> nudos = new List<Vector3>();
-        bool cerrado;
 
         // Tabla: largos[i] = largo acumulado hasta la muestra i (parámetro i / PorTramo).
         float[] largos;
         Vector3[] controles;   // dos puntos de control por tramo
         bool sucia = true;
-
-        public Spline() { }
 
         public void Add(BezierKnot knot, TangentMode mode)
         {
@@ -40,34 +37,20 @@ namespace UnityEngine.Splines
             sucia = true;
         }
 
-        public bool Closed
-        {
-            get => cerrado;
-            set { cerrado = value; sucia = true; }
-        }
+        // Always evaluated as closed.
+        public bool Closed { get; set; }
 
-        int Tramos => nudos.Count < 2 ? 0 : cerrado ? nudos.Count : nudos.Count - 1;
-
-        internal int CantidadDeNudos => nudos.Count;
-
-        internal float Largo { get { Armar(); return largos == null ? 0f : largos[largos.Length - 1]; } }
+        int Tramos => nudos.Count < 2 ? 0 : nudos.Count;
 
         // Tangente unitaria automática en un nudo: la bisectriz de las dos cuerdas vecinas.
         Vector3 Direccion(int i)
         {
             int n = nudos.Count;
             Vector3 suma = Vector3.zero;
-            bool hayAntes = cerrado || i > 0, hayDespues = cerrado || i < n - 1;
-            if (hayAntes)
-            {
-                var d = nudos[i] - nudos[(i - 1 + n) % n];
-                if (d.sqrMagnitude > 1e-12f) suma += d.normalized;
-            }
-            if (hayDespues)
-            {
-                var d = nudos[(i + 1) % n] - nudos[i];
-                if (d.sqrMagnitude > 1e-12f) suma += d.normalized;
-            }
+            var d = nudos[i] - nudos[(i - 1 + n) % n];
+            if (d.sqrMagnitude > 1e-12f) suma += d.normalized;
+            d = nudos[(i + 1) % n] - nudos[i];
+            if (d.sqrMagnitude > 1e-12f) suma += d.normalized;
             return suma.sqrMagnitude > 1e-12f ? suma.normalized : Vector3.zero;
         }
 
@@ -114,7 +97,7 @@ namespace UnityEngine.Splines
         // t normalizado (fracción del largo) → tramo y parámetro local.
         void Ubicar(float t, out int tramo, out float u)
         {
-            t = cerrado ? t - MathF.Floor(t) : Math.Clamp(t, 0f, 1f);
+            t -= MathF.Floor(t);
             float total = largos[largos.Length - 1];
             int lo = 0, hi = largos.Length - 1;
             if (total <= 0f) { tramo = 0; u = 0f; return; }
@@ -149,20 +132,7 @@ namespace UnityEngine.Splines
             Ubicar(t, out int tramo, out float u);
             var d = Derivada(tramo, u);
             if (d.sqrMagnitude < 1e-12f) d = nudos[(tramo + 1) % nudos.Count] - nudos[tramo];
-            return d.sqrMagnitude < 1e-12f ? Vector3.zero : d.normalized * Largo;
-        }
-
-        /// <summary>t (0..1 by length) of knot k.</summary>
-        internal float TDeNudo(float k)
-        {
-            Armar();
-            if (largos == null) return 0f;
-            float total = largos[largos.Length - 1];
-            if (total <= 0f) return 0f;
-            float g = Math.Clamp(k, 0f, Tramos) * PorTramo;
-            int i = Math.Min((int)MathF.Floor(g), largos.Length - 2);
-            float d = largos[i] + (largos[i + 1] - largos[i]) * (g - i);
-            return d / total;
+            return d.sqrMagnitude < 1e-12f ? Vector3.zero : d.normalized * largos[largos.Length - 1];
         }
     }
 

@@ -9,7 +9,7 @@ namespace UnityEngine
 
     public enum HorizontalWrapMode { Wrap, Overflow }
 
-    public enum VerticalWrapMode { Truncate, Overflow }
+    public enum VerticalWrapMode { Overflow }
 
     public sealed class Canvas : Behaviour
     {
@@ -26,14 +26,6 @@ namespace UnityEngine
 
     public class RectOffset
     {
-        public int left { get; set; }
-        public int right { get; set; }
-        public int top { get; set; }
-        public int bottom { get; set; }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left; this.right = right; this.top = top; this.bottom = bottom;
-        }
+        public RectOffset(int left, int right, int top, int bottom) { }
     }
 }

@@ -23,13 +23,12 @@ namespace UnityEngine.UI
         public ColorBlock colors { get; set; }
         public Navigation navigation { get; set; }
         public Graphic targetGraphic { get; set; }
-        public bool interactable { get; set; } = true;
     }
 
     public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent { }
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
     }
 }

@@ -3,36 +3,32 @@ namespace UnityEngine
 {
     public partial class RectTransform
     {
-        private Vector2 minimo = new Vector2(0.5f, 0.5f), maximo = new Vector2(0.5f, 0.5f);
-        private Vector2 posicion = Vector2.zero, tamano = new Vector2(100f, 100f), pivote = new Vector2(0.5f, 0.5f);
-
-        public Vector2 anchorMin { get => minimo; set => minimo = value; }
-        public Vector2 anchorMax { get => maximo; set => maximo = value; }
-        public Vector2 anchoredPosition { get => posicion; set => posicion = value; }
-        public Vector2 sizeDelta { get => tamano; set => tamano = value; }
-        public Vector2 pivot { get => pivote; set => pivote = value; }
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchoredPosition { get; set; }
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
         // The offsets are the rect's corners relative to its anchors: they follow from the position,
         // size and pivot, and setting one corner keeps the other in place.
         public Vector2 offsetMin
         {
-            get => posicion - Vector2.Scale(tamano, pivote);
+            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
             set
             {
-                Vector2 otro = offsetMax;
-                tamano = otro - value;
-                posicion = value + Vector2.Scale(tamano, pivote);
+                sizeDelta = offsetMax - value;
+                anchoredPosition = value + Vector2.Scale(sizeDelta, pivot);
             }
         }
 
         public Vector2 offsetMax
         {
-            get => posicion + Vector2.Scale(tamano, Vector2.one - pivote);
+            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
             set
             {
                 Vector2 otro = offsetMin;
-                tamano = value - otro;
-                posicion = otro + Vector2.Scale(tamano, pivote);
+                sizeDelta = value - otro;
+                anchoredPosition = otro + Vector2.Scale(sizeDelta, pivot);
             }
         }
     }

@@ -10,10 +10,9 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> oyentes = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { oyentes.Add(call); }
-        public void RemoveListener(UnityAction call) { oyentes.Remove(call); }
 
-        // The host clicks a Button with onClick.Invoke(). Listeners added or removed meanwhile
-        // count from the next call.
+        // The host clicks a Button with onClick.Invoke(). Listeners added meanwhile count from
+        // the next call.
         public void Invoke()
         {
             foreach (var o in oyentes.ToArray()) o();

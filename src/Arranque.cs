@@ -75,6 +75,7 @@ namespace Paseo
             Mat = new Materiales(lamina, opaco, tela, halo);
             Sonido.Crear(transform);
             ui.Completar();
+            ui.SonidoCambiado(Sonido.Instancia.Activo);
 
             // La foto de hoy: si el fotomatón está activo, se toma ahora
             Fotomaton foto = null;

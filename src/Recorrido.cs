@@ -373,6 +373,7 @@ namespace Paseo
             if (Umbral.Cruzado) Sonido.Instancia?.Anunciar("bienvenida");
             yield return new WaitForSeconds(2f);
             EnIntro = false;
+            ui.ActualizarAyuda();
             // Every condition is checked again because the user may have acted during the 7.9 s
             // the intro lasts.
             if (AutoInicio && Modo == Modo.Guiado && Pieza == null && !Viajando)

@@ -35,7 +35,7 @@ namespace Paseo.Player
                     Thread.Sleep(TimeSpan.FromSeconds(proximo - ahora));
                     ahora = reloj.Elapsed.TotalSeconds;
                 }
-                proximo = Math.Max(proximo + 1.0 / cps, ahora);
+                proximo = Time.captureFramerate > 0 ? ahora : Math.Max(proximo + 1.0 / cps, ahora);
                 float dt = fijo ? 1f / 60f : (float)(ahora - anterior);
                 anterior = ahora;
 

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using Paseo.Player;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -46,6 +47,32 @@ namespace Paseo.Pruebas
             var rec = Arrancar();
             Assert.True(Hasta(() => !rec.EnIntro && !rec.Viajando && rec.Pieza != null, 90f), "no llegó a la primera sala");
             return rec;
+        }
+
+        /// <summary>Corre el Player aparte, en esa carpeta, con esos argumentos y esa entrada;
+        /// da su código de salida y lo que escribió.</summary>
+        public static (int codigo, string registro) Player(string carpeta, string entrada, params string[] argumentos)
+        {
+            string dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
+            var info = new System.Diagnostics.ProcessStartInfo(dotnet)
+            {
+                WorkingDirectory = carpeta,
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+            };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+            foreach (var a in argumentos) info.ArgumentList.Add(a);
+            info.Environment["PASEO_RELOJ_FIJO"] = "1";
+            var registro = new StringBuilder();
+            using var p = new System.Diagnostics.Process { StartInfo = info };
+            p.OutputDataReceived += (_, e) => { if (e.Data != null) lock (registro) registro.AppendLine(e.Data); };
+            p.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (registro) registro.AppendLine(e.Data); };
+            p.Start();
+            p.BeginOutputReadLine(); p.BeginErrorReadLine();
+            p.StandardInput.Write(entrada);
+            p.StandardInput.Close();
+            if (!p.WaitForExit(150_000)) { p.Kill(true); Assert.Fail("el Player no terminó:\n" + registro); }
+            p.WaitForExit();
+            return (p.ExitCode, registro.ToString());
         }
 
         public static bool Registrado(string texto) => Registro.Exists(l => l.Contains(texto));

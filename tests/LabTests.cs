@@ -2,11 +2,9 @@
 // LabSceneSwitcher. Lo que lee la línea de órdenes se prueba corriendo el Player aparte, con el
 // reloj fijo (PASEO_RELOJ_FIJO=1), como se lo corre a mano.
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -23,30 +21,8 @@ namespace Paseo.Pruebas
 
         public void Dispose() => Directory.Delete(carpeta, true);
 
-        /// <summary>Corre el Player con esos argumentos y esa entrada; da su código de salida y lo que escribió.</summary>
-        (int codigo, string registro) Player(string entrada, params string[] argumentos)
-        {
-            string dotnet = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? Environment.ProcessPath : "dotnet";
-            var info = new ProcessStartInfo(dotnet)
-            {
-                WorkingDirectory = carpeta,
-                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
-            };
-            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-            foreach (var a in argumentos) info.ArgumentList.Add(a);
-            info.Environment["PASEO_RELOJ_FIJO"] = "1";
-            var registro = new StringBuilder();
-            using var p = new Process { StartInfo = info };
-            p.OutputDataReceived += (_, e) => { if (e.Data != null) lock (registro) registro.AppendLine(e.Data); };
-            p.ErrorDataReceived += (_, e) => { if (e.Data != null) lock (registro) registro.AppendLine(e.Data); };
-            p.Start();
-            p.BeginOutputReadLine(); p.BeginErrorReadLine();
-            p.StandardInput.Write(entrada);
-            p.StandardInput.Close();
-            if (!p.WaitForExit(150_000)) { p.Kill(true); Assert.Fail("el Player no terminó:\n" + registro); }
-            p.WaitForExit();
-            return (p.ExitCode, registro.ToString());
-        }
+        (int codigo, string registro) Player(string entrada, params string[] argumentos) =>
+            Exposicion.Player(carpeta, entrada, argumentos);
 
         static void SinExcepciones(string registro) => Assert.DoesNotContain("Exception", registro);
 

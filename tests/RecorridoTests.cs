@@ -87,6 +87,19 @@ namespace Paseo.Pruebas
         }
 
         [Fact]
+        public void ConMDuranteLaIntroLaAyudaDeCaminarSaleAlTerminar()
+        {
+            var rec = Exposicion.Arrancar();
+            Exposicion.Cuadro();
+            Assert.True(rec.EnIntro);
+            Tecla(Key.M);
+            Assert.Equal(Modo.Libre, rec.Modo);
+            Hasta(() => !rec.EnIntro, 20f, "la intro no terminó");
+            Exposicion.Cuadro();
+            Assert.True(Muestra("WASD o flechas: caminar"), "sin la ayuda de la caminata libre");
+        }
+
+        [Fact]
         public void LaVisitaGuiadaSigueALaSalaSiguiente()
         {
             var rec = EnLaSala(0);
@@ -412,6 +425,17 @@ namespace Paseo.Pruebas
             Assert.True(Sonido.Instancia.Activo);
             Assert.Equal(1f, AudioListener.volume);
             Assert.True(Muestra("Sonido: sí"));
+        }
+
+        [Fact]
+        public void ConLabSilencioElBotonDiceSonidoNoDesdeElArranque()
+        {
+            // -labSilencio llega por la línea de órdenes: se corre el Player aparte.
+            var (codigo, registro) = Exposicion.Player(System.IO.Path.GetTempPath(),
+                "esperar 5\nboton Ahora no\nesperar 30\npantalla\ntecla V\nesperar 0.1\npantalla\nsalir\n", "-labSilencio");
+            Assert.Equal(0, codigo);
+            int mudo = registro.IndexOf("> Sonido: no"), sonando = registro.IndexOf("> Sonido: sí");
+            Assert.True(mudo >= 0 && sonando > mudo, registro);
         }
 
         [Fact]

@@ -68,19 +68,15 @@ namespace Paseo
             ArbolesPos.Clear();
             ocupados.Clear();
 
-            float x0 = 0, x1 = 0, z0 = 0, z1 = 0;
             var camino = Arranque.Camino;
-            if (camino != null && camino.Largo > 0)
+            // El recorrido muestreado cada dos metros alcanza para la caja.
+            var p0 = camino.Posicion(0);
+            float x0 = p0.x, x1 = p0.x, z0 = p0.z, z1 = p0.z;
+            for (float d = 0; d < camino.Largo; d += 2f)
             {
-                // El recorrido muestreado cada dos metros alcanza para la caja.
-                var p0 = camino.Posicion(0);
-                x0 = x1 = p0.x; z0 = z1 = p0.z;
-                for (float d = 0; d < camino.Largo; d += 2f)
-                {
-                    var p = camino.Posicion(d);
-                    x0 = Mathf.Min(x0, p.x); x1 = Mathf.Max(x1, p.x);
-                    z0 = Mathf.Min(z0, p.z); z1 = Mathf.Max(z1, p.z);
-                }
+                var p = camino.Posicion(d);
+                x0 = Mathf.Min(x0, p.x); x1 = Mathf.Max(x1, p.x);
+                z0 = Mathf.Min(z0, p.z); z1 = Mathf.Max(z1, p.z);
             }
             float ancho = x1 - x0 + 2 * MargenSuelo, largo = z1 - z0 + 2 * MargenSuelo;
             var suelo = Formas.Objeto("pasto", mundo, Malla.Losa(ancho, largo, 4f, 30f),
@@ -150,17 +146,16 @@ namespace Paseo
         public static void ArbolesAlrededor(Transform padre, Vector3 centro, float rMin, float rMax, int n,
             Vector3 izq, Materiales mat, System.Random azar)
         {
-            var haciaCamino = -izq; haciaCamino.y = 0f;
-            haciaCamino = haciaCamino.sqrMagnitude > 1e-6f ? haciaCamino.normalized : Vector3.back;
+            var haciaCamino = -izq;
             const float abierto = 60f;
-            float paso = (360f - 2f * abierto) / Mathf.Max(1, n);
+            float paso = (360f - 2f * abierto) / n;
             for (int i = 0; i < n; i++)
             {
                 float ang = abierto + paso * (i + 0.5f) + ((float)azar.NextDouble() - 0.5f) * paso * 0.6f;
                 float r = Mathf.Lerp(rMin, rMax, (float)azar.NextDouble());
                 float alto = 1.6f + (float)azar.NextDouble() * 0.5f;
                 var c = centro + Quaternion.Euler(0f, ang, 0f) * haciaCamino * r;
-                if (Arranque.Camino != null && Arranque.Camino.DistanciaAlCamino(c) < LibreCamino) continue;
+                if (Arranque.Camino.DistanciaAlCamino(c) < LibreCamino) continue;
                 if (!Libre(c, 0f)) continue;
                 Arbol(padre, c, alto, mat, azar);
             }

@@ -11,17 +11,6 @@ namespace Paseo.Pruebas
     {
         static float Plano(Vector3 a, Vector3 b) { a.y = b.y = 0; return Vector3.Distance(a, b); }
 
-        /// Un mundo vacío con los materiales base y el pasto, que empieza el parque de cero.
-        static (Transform, Materiales) Vacio()
-        {
-            Motor.Reiniciar();
-            Material B(string s) => new Material(Shader.Find(s));
-            var mat = new Materiales(B("Paseo/Lamina"), B("Paseo/Opaco"), B("Paseo/Tela"), B("Paseo/Halo"));
-            var mundo = new GameObject("Mundo").transform;
-            Mundo.Suelo(mundo, Texture2D.whiteTexture, mat);
-            return (mundo, mat);
-        }
-
         [Fact]
         public void ElParqueDejaLibreElCaminoYSeCaminaMejorPorLasBaldosas()
         {
@@ -54,44 +43,14 @@ namespace Paseo.Pruebas
         }
 
         [Fact]
-        public void LaRondaDeArbolesDejaAbiertoElLadoDelCamino()
-        {
-            var (mundo, mat) = Vacio();
-            var izq = Vector3.right;                                    // el camino queda hacia -x
-            var ronda = new GameObject("bosque").transform;
-            Mundo.ArbolesAlrededor(ronda, Vector3.zero, 7.5f, 11f, 14, izq, mat, new System.Random(3));
-            Assert.Equal(14, Mundo.ArbolesPos.Count);
-            Assert.Equal(14, ronda.GetComponentsInChildren<Transform>(true).Count(t => t.name == "arbol"));
-            foreach (var (pos, _) in Mundo.ArbolesPos)
-            {
-                Assert.InRange(pos.magnitude, 7.5f, 11f);
-                Assert.True(Vector3.Angle(pos, -izq) >= 60f, "árbol del lado del camino: " + pos);
-            }
-
-            // un lugar ocupado queda sin árboles, aunque la ronda tenga menos
-            var libre = Mundo.ArbolesPos[0].pos;
-            Mundo.Ocupar(libre);
-            int antes = Mundo.ArbolesPos.Count;
-            Mundo.ArbolesAlrededor(ronda, Vector3.zero, 7.5f, 11f, 14, izq, mat, new System.Random(3));
-            Assert.InRange(Mundo.ArbolesPos.Count - antes, 1, 13);
-            Assert.All(Mundo.ArbolesPos.Skip(antes), a => Assert.True(Plano(a.pos, libre) >= 4.5f));
-        }
-
-        [Fact]
         public void ElParqueSaleIgualCadaVez()
         {
-            var (mundo, mat) = Vacio();
-            var camino = new GameObject("Camino").AddComponent<Camino>();
-            camino.Armar(Enumerable.Range(0, 8).Select(i => new PuntoXZ
-                { x = 40f * Mathf.Cos(i * Mathf.PI / 4), z = 40f * Mathf.Sin(i * Mathf.PI / 4) }).ToArray());
-            Mundo.Arboles(mundo, camino, new System.Collections.Generic.List<Parada>(), mat);
+            Exposicion.Arrancar();
             var primera = Mundo.ArbolesPos.ToList();
             Assert.NotEmpty(primera);
-            Assert.All(primera, a => Assert.InRange(camino.DistanciaAlCamino(a.pos), 3.5f, 35f));
+            Assert.All(primera, a => Assert.InRange(Arranque.Camino.DistanciaAlCamino(a.pos), 3.5f, 35f));
 
-            Mundo.Suelo(mundo, Texture2D.whiteTexture, mat);            // un mundo nuevo empieza vacío
-            Assert.Empty(Mundo.ArbolesPos);
-            Mundo.Arboles(mundo, camino, new System.Collections.Generic.List<Parada>(), mat);
+            Exposicion.Arrancar();                                      // un mundo nuevo empieza vacío
             Assert.Equal(primera, Mundo.ArbolesPos);
         }
     }

@@ -219,7 +219,7 @@ namespace Paseo
         private static float Fase(string id)
         {
             int h = 17;
-            foreach (char ch in id ?? "") h = unchecked(h * 31 + ch);
+            foreach (char ch in id) h = unchecked(h * 31 + ch);
             return (h & 0xffff) / 65535f * Mathf.PI * 2f;
         }
 
@@ -271,7 +271,7 @@ namespace Paseo
             escondida = false;
             Mostrar(true);
             entradaInicio = Time.time;
-            entradaDura = Mathf.Max(0.05f, segundos);
+            entradaDura = segundos;
             Acomodar();
         }
 
@@ -292,7 +292,7 @@ namespace Paseo
         {
             if (resaltada == si) return;
             resaltada = si;
-            if (halo != null) halo.enabled = si && !escondida;
+            halo.enabled = si && !escondida;
         }
 
         private void Mostrar(bool si)
@@ -300,12 +300,11 @@ namespace Paseo
             // Lo destruido después de juntarlo (los colisionadores de los broches) da null.
             foreach (var r in partes) if (r != null) r.enabled = si;
             foreach (var c in choques) if (c != null) c.enabled = si;
-            if (halo != null) halo.enabled = si && resaltada;
+            halo.enabled = si && resaltada;
         }
 
         private void Update()
         {
-            if (Raiz == null) return;
             // Lo que estaba en marcha al empezar el cuadro se aplica una vez más al terminar.
             bool mover = girando || entradaInicio >= 0f || mece || meceFuerza > 0f;
 
@@ -341,7 +340,6 @@ namespace Paseo
         /// </summary>
         private void Acomodar()
         {
-            if (Raiz == null) return;
             float escala = 1f, vueltaEntrada = 0f;
             if (entradaInicio >= 0f)
             {

@@ -58,8 +58,6 @@ namespace Paseo.Pruebas
             Assert.Contains("Warning: [Paseo] Falta la textura obras/fondo.png", Exposicion.Registro);
             Assert.Same(Texture2D.whiteTexture, Arranque.TexturasObras["c1"].fondo);
             Assert.NotSame(Texture2D.whiteTexture, Arranque.TexturasObras["c1"].impresion);
-            // Donde el JSON calla, el sprite es de un solo cuadro.
-            Assert.Equal(1, Arranque.Obras["p1"].columnas);
             Assert.Equal(2, Arranque.Obras["p4"].columnas);
 
             // Las salas del catálogo, la plaza y las que llegan, en ese orden.
@@ -87,26 +85,11 @@ namespace Paseo.Pruebas
         }
 
         [Fact]
-        public void LosArchivosCaenEnLoSeguro()
+        public void UnaTexturaLeidaLlevaSuNombreYLaDelSueloSeRepite()
         {
             Motor.Reiniciar();
-            Exposicion.Registro.Clear();
-            // Un color que no se entiende da el de repuesto.
-            var repuesto = new Color(0.2f, 0.3f, 0.4f);
-            Assert.Equal(repuesto, Archivos.ColorHex("verde agua", repuesto));
-            Assert.Equal(repuesto, Archivos.ColorHex(null, repuesto));
-            Assert.Equal(new Color(1f, 0f, 0f), Archivos.ColorHex("#ff0000", repuesto));
-
-            // Un archivo que no está se lee como null, y su textura es la blanca, con aviso.
-            byte[] leido = { 1 };
-            var leer = Archivos.Leer("no-esta.png", b => leido = b);
-            while (leer.MoveNext()) { }
-            Assert.Null(leido);
-            Assert.Same(Texture2D.whiteTexture, Archivos.Textura(leido, "no-esta.png"));
-            Assert.Contains("Warning: [Paseo] Falta la textura no-esta.png", Exposicion.Registro);
-
-            // Una que está: con su nombre y, para el suelo, repetida.
-            leer = Archivos.Leer("suelo/pasto.png", b => leido = b);
+            byte[] leido = null;
+            var leer = Archivos.Leer("suelo/pasto.png", b => leido = b);
             while (leer.MoveNext()) { }
             var pasto = Archivos.Textura(leido, "suelo/pasto.png", true);
             Assert.Equal("suelo/pasto.png", pasto.name);

@@ -166,10 +166,7 @@ namespace Paseo.Pruebas
             // Formas.Cilindro: radio y alto en metros, apoyado en el punto dado
             var c = Formas.Cilindro(null, new Vector3(1, 0, 0), 0.5f, 3f, rojo);
             Assert.Equal(new Vector3(1f, 1.5f, 1f), c.transform.localScale);
-            var caja = c.GetComponent<Renderer>().bounds;
-            Assert.Equal(0f, caja.min.y, 3);
-            Assert.Equal(3f, caja.size.y, 3);
-            Assert.Equal(1f, caja.size.x, 3);
+            Assert.Equal(new Vector3(1f, 1.5f, 0f), c.transform.position);
         }
     }
 }

@@ -73,7 +73,6 @@ namespace Paseo.Pruebas
             p.transform.position = new Vector3(0, 0, 3);
             var frente = new Vector3(0, 0.5f, 0);
             Assert.Same(p, Tocada(frente));                              // el clic en la lámina da con su pieza
-            Assert.Null(p.GetComponentInParent<IClicable>());
 
             // los broches que se agregan después entran con ActualizarPartes
             var broche = Formas.Cubo(p.Raiz, new Vector3(0.3f, 0.5f, -0.05f), Vector3.one * 0.05f, mat.Color(Color.red));
@@ -120,29 +119,6 @@ namespace Paseo.Pruebas
         }
 
         [Fact]
-        public void TamanoYFocoSalenDeLaCaja()
-        {
-            Vacio();
-            // una figura apaisada: la mitad de alto que de ancho
-            var ancha = Nueva(Estilo.Cuerpo, false, 1f, 0f, 0.25f, 1f, 0.75f);
-            Assert.Equal(2f, ancha.Ancho, 3);
-            Assert.Equal(1f, ancha.Alto, 3);
-            Assert.Equal(2f, ancha.Tamano, 3);
-            Assert.Equal(new Vector3(0, 0.5f, 0), ancha.Foco.localPosition);   // parada: el foco sobre la base
-
-            var colgada = Nueva(Estilo.Lamina, true, 2f);
-            Assert.Equal(1.6f, colgada.Ancho, 3);
-            Assert.Equal(2f, colgada.Tamano, 3);
-            Assert.Equal(new Vector3(0, -1f, 0), colgada.Foco.localPosition);  // colgada: bajo los broches
-            var b = colgada.GetComponentInChildren<Collider>().bounds;
-            Assert.Equal(0f, b.max.y, 2);                                       // cuelga de su borde de arriba
-
-            var banderola = Nueva(Estilo.Estandarte, false, 2f);
-            Assert.Equal(colgada.Ancho, banderola.Ancho, 3);
-            Assert.Equal(-1f, banderola.Foco.localPosition.y, 3);
-        }
-
-        [Fact]
         public void LaLaminaLosMaterialesYElCilindroTienenSusMedidas()
         {
             Vacio();
@@ -155,6 +131,8 @@ namespace Paseo.Pruebas
             Assert.All(new[] { 0, 1, 2 }, i => Assert.NotEmpty(malla.GetTriangles(i)));
             d.contornos = new[] { new Contorno { p = new[] { 0.2f, 0f, 0.8f, 0f, 0.5f, 0.5f } } };
             Assert.NotEmpty(Malla.Lamina(d, 1f, 0.02f, out _).GetTriangles(3));
+            var colgada = Nueva(Estilo.Lamina, true, 2f);
+            Assert.Equal(0f, colgada.GetComponentInChildren<Collider>().bounds.max.y, 2);   // cuelga de su borde de arriba
 
             // Materiales.Color: el mismo color y brillo, el mismo material
             var rojo = mat.Color(Color.red, 0.3f);

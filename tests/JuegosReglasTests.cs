@@ -15,7 +15,7 @@ namespace Paseo.Pruebas
             Exposicion.Boton("24 piezas");
             Exposicion.Esperar(0.3f);
             var piezas = Plaza.Hijo(r, "piezas");
-            Transform a = piezas.GetChild(0), b = piezas.GetChild(1);
+            Transform a = piezas.Cast<Transform>().First(), b = piezas.Cast<Transform>().ElementAt(1);
 
             // Dada vuelta no encaja aunque esté en su lugar; un toque la gira media vuelta y encaja.
             Plaza.Arrastrar(Plaza.Sobre(r, a), Plaza.Lugar(r, 0, 24));
@@ -48,7 +48,7 @@ namespace Paseo.Pruebas
             Exposicion.Boton("3 pares");
             Exposicion.Esperar(0.3f);
             var cartas = Plaza.Hijo(m, "cartas");
-            Transform Carta(int i) => cartas.GetChild(i);
+            Transform Carta(int i) => cartas.Cast<Transform>().ElementAt(i);
 
             // La misma carta dos veces, o un clic al lado de las cartas, no es un intento.
             Plaza.Clic(Carta(0).position);

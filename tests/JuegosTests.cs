@@ -122,7 +122,7 @@ namespace Paseo.Pruebas
             Plaza.Ve("puestas 0 de 4");
             var piezas = Plaza.Hijo(r, "piezas");
             for (int k = 0; k < 4; k++)
-                Plaza.Arrastrar(Plaza.Sobre(r, piezas.GetChild(k)), Plaza.Lugar(r, k, 4));
+                Plaza.Arrastrar(Plaza.Sobre(r, piezas.Cast<Transform>().ElementAt(k)), Plaza.Lugar(r, k, 4));
             Assert.True(r.Terminado && r.Faltan == 0);
             Plaza.Ve("¡Armado!");
             Plaza.Ve("4 piezas · 4 movimientos");
@@ -130,7 +130,7 @@ namespace Paseo.Pruebas
             Assert.NotNull(r.GetComponentInChildren<Pieza>());   // el cuadro armado, de premio
 
             // «Otra imagen» y R: otro cuadro, con las piezas otra vez desparramadas.
-            var imagen = piezas.GetChild(0).GetComponent<Renderer>().sharedMaterial;
+            var imagen = piezas.Cast<Transform>().First().GetComponent<Renderer>().sharedMaterial;
             var antes = imagen.mainTexture;
             Exposicion.Boton("Otra imagen");
             Exposicion.Esperar(0.8f);
@@ -138,7 +138,7 @@ namespace Paseo.Pruebas
             Assert.Null(r.GetComponentInChildren<Pieza>());
             Assert.Equal(4, r.Faltan);
             Assert.NotSame(antes, imagen.mainTexture);
-            Plaza.Arrastrar(Plaza.Sobre(r, piezas.GetChild(0)), Plaza.Lugar(r, 0, 4));
+            Plaza.Arrastrar(Plaza.Sobre(r, piezas.Cast<Transform>().First()), Plaza.Lugar(r, 0, 4));
             Assert.Equal(3, r.Faltan);
             Exposicion.Tecla(Key.R);
             Assert.Equal(4, r.Faltan);
@@ -155,7 +155,7 @@ namespace Paseo.Pruebas
             Exposicion.Esperar(0.3f);
             Assert.Equal(6, m.Cantidad);
             var cartas = Plaza.Hijo(m, "cartas");
-            Transform Carta(int i) => cartas.GetChild(i);
+            Transform Carta(int i) => cartas.Cast<Transform>().ElementAt(i);
 
             // Dos distintas se ven y vuelven a taparse; los pares quedan arriba.
             int otra = m.OtraDistinta(0);
@@ -179,7 +179,7 @@ namespace Paseo.Pruebas
             Exposicion.Esperar(0.8f);
             Assert.False(m.Terminado);
             Assert.Null(Plaza.Texto("¡Todos los pares!"));
-            Assert.False(Enumerable.Range(0, 6).Any(i => Plaza.BocaArriba(Carta(i))));
+            Assert.DoesNotContain(Enumerable.Range(0, 6), i => Plaza.BocaArriba(Carta(i)));
             Plaza.Clic(Carta(0).position); Plaza.Clic(Carta(m.ParDe(0)).position);
             Assert.Equal(1, m.Pares);
             Exposicion.Tecla(Key.R);
@@ -274,7 +274,7 @@ namespace Paseo.Pruebas
             Assert.Equal(10, nube.EnNube);
             Plaza.Ve("se cayó de la nube");
             var quedan = nube.Resumen().Split(", ").Select(s => s.Split(' ')[0]).ToList();
-            var caido = Assert.Single(viejos.Keys.Where(id => !quedan.Contains(id)));
+            var caido = Assert.Single(viejos.Keys, id => !quedan.Contains(id));
             Assert.Equal(3, quedan.Count(id => !viejos.ContainsKey(id)));
             Assert.True(viejos[caido] <= viejos.Where(v => v.Key != caido).Min(v => v.Value), caido + " no era el menos reenviado");
             Exposicion.Esperar(3f);

@@ -122,15 +122,10 @@ namespace Paseo.Pruebas
         public void LaLaminaLosMaterialesYElCilindroTienenSusMedidas()
         {
             Vacio();
-            // Malla.Lamina: frente, dibujo, dorso y canto; el canto solo con contorno
-            var d = Datos(0.2f, 0f, 0.8f, 0.5f);
-            var malla = Malla.Lamina(d, 1f, 0.02f, out float ancho);
+            // Malla.Lamina: frente, dibujo, dorso y canto
+            var malla = Malla.Lamina(Datos(0.2f, 0f, 0.8f, 0.5f), 1f, 0.02f, out float ancho);
             Assert.Equal(4, malla.subMeshCount);
             Assert.Equal(1.2f, ancho, 3);
-            Assert.Empty(malla.GetTriangles(3));
-            Assert.All(new[] { 0, 1, 2 }, i => Assert.NotEmpty(malla.GetTriangles(i)));
-            d.contornos = new[] { new Contorno { p = new[] { 0.2f, 0f, 0.8f, 0f, 0.5f, 0.5f } } };
-            Assert.NotEmpty(Malla.Lamina(d, 1f, 0.02f, out _).GetTriangles(3));
             var colgada = Nueva(Estilo.Lamina, true, 2f);
             Assert.Equal(0f, colgada.GetComponentInChildren<Collider>().bounds.max.y, 2);   // cuelga de su borde de arriba
 

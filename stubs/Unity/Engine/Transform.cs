@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public Transform parent => padre;
 
-        public Transform GetChild(int index) => hijos[index];
-
         // Sobre una copia: se puede cambiar la jerarquía mientras se recorre.
         public IEnumerator GetEnumerator() => hijos.ToArray().GetEnumerator();
 

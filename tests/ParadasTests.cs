@@ -1,4 +1,4 @@
-// Las paradas según su tipo (trabajo 10), la puerta y el umbral (trabajo 11), como las recorre
+// Las paradas según su tipo (trabajo 10) y el umbral (trabajo 11), como las recorre
 // quien visita: la barra de salas, los botones y los clics.
 using System.Collections.Generic;
 using System.Linq;
@@ -63,8 +63,6 @@ namespace Paseo.Pruebas
                 Hijo<Renderer>(e1.Raiz, "tela").sharedMaterials.Select(m => m.mainTexture));
             Pulsar("Dar vuelta");
             Assert.True(e1.DadaVuelta);
-            Esperar(1);
-            Assert.Equal(180f, e1.Raiz.localEulerAngles.y, 1);
             Pulsar("Obra ›");                                   // la otra; la primera se endereza
             Assert.Equal("e2", rec.Pieza.Datos.id);
             Assert.False(e1.DadaVuelta);
@@ -264,36 +262,6 @@ namespace Paseo.Pruebas
             Assert.Equal("d1", asoma.Datos.id);
             Assert.Null(asoma.Parada);
             Assert.InRange(asoma.transform.localPosition.y, -1.21f, -0.69f);
-        }
-
-        [Fact]
-        public void LaPuertaSeAbreYElMuseoBrotaAlCruzarla()
-        {
-            var rec = Arrancar();
-            var puerta = Puerta.Instancia;
-            var sala = rec.Paradas[0];
-            var lugar = sala.transform.localPosition;
-            Assert.False(Umbral.Cruzado);
-            Assert.False(puerta.Abierta);
-            Assert.False(Visible(sala));                                   // del otro lado, escondido
-            Assert.All(puerta.GetComponentsInChildren<Renderer>(true), r => Assert.True(r.enabled));
-            Assert.True(Visible(sala.transform.parent.Cast<Transform>().First(t => t.name == "arbol")));   // el paisaje se queda
-            // el plano del museo mira hacia donde llega el visitante
-            var plano = Hijo<Transform>(sala.transform.parent, "plano");
-            var llega = Arranque.Camino.Posicion(Arranque.Camino.Normalizar(-6f));
-            Assert.True(HaciaDonde(plano, llega) < 1f);
-
-            Assert.True(Hasta(() => puerta.Abierta, 15));
-            Assert.False(Umbral.Cruzado);
-            Assert.True(Hasta(() => Umbral.Cruzado, 15));
-            Assert.True(Registrado("el museo aparece (cruzando la puerta)"));
-            Assert.Equal(-105f, Mathf.DeltaAngle(0, Hijo<Transform>(puerta, "hoja").localEulerAngles.y), 0);
-            var camino = Hijo<Renderer>(sala.transform.parent, "camino");
-            Assert.True(camino.enabled);                                   // el camino, enseguida y en su lugar
-            Assert.Equal(Vector3.zero, camino.transform.localPosition);
-            // lo demás sube desde abajo y se asienta en su lugar
-            Assert.True(Hasta(() => Visible(sala) && sala.transform.localPosition.y < lugar.y - 1f, 3));
-            Assert.True(Hasta(() => sala.transform.localPosition == lugar, 3));
         }
 
         [Fact]

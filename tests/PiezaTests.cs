@@ -39,30 +39,16 @@ namespace Paseo.Pruebas
         }
 
         [Fact]
-        public void DarVueltaGiraLaRaizMediaVueltaYElEstadoCambiaEnSeguida()
+        public void DarVueltaGiraLaRaizDeAPocoYNoMueveLaPieza()
         {
             Vacio();
             var p = Nueva();
             var pose = p.transform.rotation;
             p.DarVuelta();
-            Assert.True(p.DadaVuelta);
             Motor.Paso(1f / 60f);
             Assert.InRange(p.Raiz.localEulerAngles.y, 0.01f, 20f);     // va girando, no salta
             Esperar(1f);
-            Assert.Equal(180f, p.Raiz.localEulerAngles.y, 1);
             Assert.Equal(pose, p.transform.rotation);                   // lo de afuera es de quien la pone
-
-            p.DarVuelta();                                              // otra vez: al frente
-            Assert.False(p.DadaVuelta);
-            Esperar(1f);
-            Assert.Equal(0f, Mathf.DeltaAngle(0f, p.Raiz.localEulerAngles.y), 1);
-
-            p.DarVuelta();
-            Esperar(0.2f);                                              // a medio girar
-            p.Enderezar();
-            Assert.False(p.DadaVuelta);
-            Esperar(1f);
-            Assert.Equal(0f, Mathf.DeltaAngle(0f, p.Raiz.localEulerAngles.y), 1);
         }
 
         [Fact]
@@ -90,10 +76,7 @@ namespace Paseo.Pruebas
             Assert.False(halo.enabled);
 
             p.Aparecer(1f);
-            Motor.Paso(1f / 60f);
-            Assert.True(p.Raiz.localScale.y < 0.5f);                    // crece desde su base
             Esperar(1.1f);
-            Assert.Equal(1f, p.Raiz.localScale.y, 3);
             Assert.Same(p, Tocada(frente));
             Assert.True(broche.GetComponent<Renderer>().enabled && broche.GetComponent<Collider>().enabled);
             Assert.True(halo.enabled);

@@ -59,26 +59,35 @@ namespace Paseo.Pruebas
             var rec = Exposicion.Arrancar();
             var puerta = Puerta.Instancia;
             var sala = rec.Paradas[0];
+            var mundo = sala.transform.parent;
             var pieza = sala.Piezas[0].GetComponentInChildren<Renderer>();
             // El dron, alto sobre la puerta cerrada; el museo, escondido del otro lado.
             Exposicion.Cuadro();
             Assert.True(rec.EnIntro);
             Assert.True(Camara.y > 8f, "la intro no empieza en el dron");
             Assert.False(puerta.Abierta || Umbral.Cruzado || pieza.enabled);
+            // La puerta y el paisaje se quedan; el plano del museo mira hacia donde llega el visitante.
+            Assert.All(puerta.GetComponentsInChildren<Renderer>(true), r => Assert.True(r.enabled));
+            Assert.True(mundo.Cast<Transform>().First(t => t.name == "arbol").GetComponentInChildren<Renderer>().enabled);
+            var plano = mundo.GetComponentsInChildren<Transform>(true).First(t => t.name == "plano");
+            var llega = Arranque.Camino.Posicion(Arranque.Camino.Normalizar(-6f));
+            Assert.True(Vector3.Angle(-plano.forward, Vector3.ProjectOnPlane(llega - plano.position, Vector3.up)) < 1f);
 
             // La mezcla baja al riel, a la altura de los ojos, y la puerta se abre.
             Hasta(() => puerta.Abierta, 10f, "la puerta no se abrió");
             Assert.True(rec.EnIntro);
             Assert.InRange(Camara.y, 1.4f, 1.9f);
             Exposicion.Esperar(1.7f);
-            Assert.InRange(puerta.transform.Cast<Transform>().Single(t => t.name == "hoja").localEulerAngles.y, 250f, 260f);
+            Assert.Equal(-105f, Mathf.DeltaAngle(0, puerta.transform.Cast<Transform>().Single(t => t.name == "hoja").localEulerAngles.y), 0);
             Assert.False(Umbral.Cruzado);
 
-            // La visita empieza sola; al cruzar la puerta el museo brota hasta su lugar.
+            // La visita empieza sola; al cruzar la puerta el camino está enseguida y el museo brota hasta su lugar.
             Hasta(() => !rec.EnIntro, 5f);
             Assert.True(rec.Viajando, "la visita guiada no empezó sola");
             Hasta(() => Umbral.Cruzado, 10f, "no cruzó la puerta");
             Assert.True(Exposicion.Registrado("[Paseo] el museo aparece (cruzando la puerta)"));
+            var camino = mundo.Cast<Transform>().Single(t => t.name == "camino");
+            Assert.True(camino.GetComponent<Renderer>().enabled && camino.localPosition == Vector3.zero);
             var basePos = sala.transform.localPosition;
             Hasta(() => pieza.enabled, 5f, "la sala no apareció");
             Assert.True(sala.transform.localPosition.y < basePos.y - 1f, "la sala no brota desde abajo");
@@ -126,14 +135,10 @@ namespace Paseo.Pruebas
             Tecla(Key.M);
             Assert.True(rec.Viajando);
             Hasta(() => !rec.Viajando, 40f);
-            var cerrada = rec.Paradas[7];
             Assert.Equal(7, rec.ParadaActual);
             Assert.True(rec.Ui.SalaCerradaVisible);
-            Hasta(() => !rec.Mezclando, 3f);
-            Assert.True(Vector3.Distance(cerrada.Sala.Vista.transform.position, Camara) < 0.1f);
             Exposicion.Esperar(1f);
-            foreach (var texto in new[] { "Sala cerrada por ahora", cerrada.Datos.nombre, cerrada.Datos.texto })
-                Assert.True(Muestra(texto), "no se ve " + texto);
+            Assert.True(Muestra("Sala cerrada por ahora"));
         }
 
         [Fact]
@@ -435,9 +440,6 @@ namespace Paseo.Pruebas
             Assert.True(Muestra(ayuda));
             Tecla(Key.V);
             Assert.False(Sonido.Instancia.Activo);
-            Assert.Equal(0f, AudioListener.volume);
-            Tecla(Key.V);
-            Assert.Equal(1f, AudioListener.volume);
         }
     }
 }

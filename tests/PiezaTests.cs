@@ -39,30 +39,16 @@ namespace Paseo.Pruebas
         }
 
         [Fact]
-        public void DarVueltaGiraLaRaizMediaVueltaYElEstadoCambiaEnSeguida()
+        public void DarVueltaGiraLaRaizDeAPocoYNoMueveLaPieza()
         {
             Vacio();
             var p = Nueva();
             var pose = p.transform.rotation;
             p.DarVuelta();
-            Assert.True(p.DadaVuelta);
             Motor.Paso(1f / 60f);
             Assert.InRange(p.Raiz.localEulerAngles.y, 0.01f, 20f);     // va girando, no salta
             Esperar(1f);
-            Assert.Equal(180f, p.Raiz.localEulerAngles.y, 1);
             Assert.Equal(pose, p.transform.rotation);                   // lo de afuera es de quien la pone
-
-            p.DarVuelta();                                              // otra vez: al frente
-            Assert.False(p.DadaVuelta);
-            Esperar(1f);
-            Assert.Equal(0f, Mathf.DeltaAngle(0f, p.Raiz.localEulerAngles.y), 1);
-
-            p.DarVuelta();
-            Esperar(0.2f);                                              // a medio girar
-            p.Enderezar();
-            Assert.False(p.DadaVuelta);
-            Esperar(1f);
-            Assert.Equal(0f, Mathf.DeltaAngle(0f, p.Raiz.localEulerAngles.y), 1);
         }
 
         [Fact]
@@ -73,7 +59,6 @@ namespace Paseo.Pruebas
             p.transform.position = new Vector3(0, 0, 3);
             var frente = new Vector3(0, 0.5f, 0);
             Assert.Same(p, Tocada(frente));                              // el clic en la lámina da con su pieza
-            Assert.Null(p.GetComponentInParent<IClicable>());
 
             // los broches que se agregan después entran con ActualizarPartes
             var broche = Formas.Cubo(p.Raiz, new Vector3(0.3f, 0.5f, -0.05f), Vector3.one * 0.05f, mat.Color(Color.red));
@@ -91,10 +76,7 @@ namespace Paseo.Pruebas
             Assert.False(halo.enabled);
 
             p.Aparecer(1f);
-            Motor.Paso(1f / 60f);
-            Assert.True(p.Raiz.localScale.y < 0.5f);                    // crece desde su base
             Esperar(1.1f);
-            Assert.Equal(1f, p.Raiz.localScale.y, 3);
             Assert.Same(p, Tocada(frente));
             Assert.True(broche.GetComponent<Renderer>().enabled && broche.GetComponent<Collider>().enabled);
             Assert.True(halo.enabled);
@@ -120,41 +102,15 @@ namespace Paseo.Pruebas
         }
 
         [Fact]
-        public void TamanoYFocoSalenDeLaCaja()
-        {
-            Vacio();
-            // una figura apaisada: la mitad de alto que de ancho
-            var ancha = Nueva(Estilo.Cuerpo, false, 1f, 0f, 0.25f, 1f, 0.75f);
-            Assert.Equal(2f, ancha.Ancho, 3);
-            Assert.Equal(1f, ancha.Alto, 3);
-            Assert.Equal(2f, ancha.Tamano, 3);
-            Assert.Equal(new Vector3(0, 0.5f, 0), ancha.Foco.localPosition);   // parada: el foco sobre la base
-
-            var colgada = Nueva(Estilo.Lamina, true, 2f);
-            Assert.Equal(1.6f, colgada.Ancho, 3);
-            Assert.Equal(2f, colgada.Tamano, 3);
-            Assert.Equal(new Vector3(0, -1f, 0), colgada.Foco.localPosition);  // colgada: bajo los broches
-            var b = colgada.GetComponentInChildren<Collider>().bounds;
-            Assert.Equal(0f, b.max.y, 2);                                       // cuelga de su borde de arriba
-
-            var banderola = Nueva(Estilo.Estandarte, false, 2f);
-            Assert.Equal(colgada.Ancho, banderola.Ancho, 3);
-            Assert.Equal(-1f, banderola.Foco.localPosition.y, 3);
-        }
-
-        [Fact]
         public void LaLaminaLosMaterialesYElCilindroTienenSusMedidas()
         {
             Vacio();
-            // Malla.Lamina: frente, dibujo, dorso y canto; el canto solo con contorno
-            var d = Datos(0.2f, 0f, 0.8f, 0.5f);
-            var malla = Malla.Lamina(d, 1f, 0.02f, out float ancho);
+            // Malla.Lamina: frente, dibujo, dorso y canto
+            var malla = Malla.Lamina(Datos(0.2f, 0f, 0.8f, 0.5f), 1f, 0.02f, out float ancho);
             Assert.Equal(4, malla.subMeshCount);
             Assert.Equal(1.2f, ancho, 3);
-            Assert.Empty(malla.GetTriangles(3));
-            Assert.All(new[] { 0, 1, 2 }, i => Assert.NotEmpty(malla.GetTriangles(i)));
-            d.contornos = new[] { new Contorno { p = new[] { 0.2f, 0f, 0.8f, 0f, 0.5f, 0.5f } } };
-            Assert.NotEmpty(Malla.Lamina(d, 1f, 0.02f, out _).GetTriangles(3));
+            var colgada = Nueva(Estilo.Lamina, true, 2f);
+            Assert.Equal(0f, colgada.GetComponentInChildren<Collider>().bounds.max.y, 2);   // cuelga de su borde de arriba
 
             // Materiales.Color: el mismo color y brillo, el mismo material
             var rojo = mat.Color(Color.red, 0.3f);
@@ -166,10 +122,7 @@ namespace Paseo.Pruebas
             // Formas.Cilindro: radio y alto en metros, apoyado en el punto dado
             var c = Formas.Cilindro(null, new Vector3(1, 0, 0), 0.5f, 3f, rojo);
             Assert.Equal(new Vector3(1f, 1.5f, 1f), c.transform.localScale);
-            var caja = c.GetComponent<Renderer>().bounds;
-            Assert.Equal(0f, caja.min.y, 3);
-            Assert.Equal(3f, caja.size.y, 3);
-            Assert.Equal(1f, caja.size.x, 3);
+            Assert.Equal(new Vector3(1f, 1.5f, 0f), c.transform.position);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void ElPedestalGiraHastaDejarDeFrenteLaPiezaQueSeMira()
         {
-            var rec = EnLaSala("2 Sala");
+            var rec = EnLaSala("2 Pedestal");
             var cuerpo = rec.Pieza;
             Assert.Equal(("pedestal", 0), (cuerpo.Parada.Datos.tipo, cuerpo.Indice));
             cuerpo.Parada.PoseDeInspeccion(cuerpo, out _, out var deFrente);
@@ -93,7 +93,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void UnCuadroConFondoVaEnSuMarcoYLosOtrosSonLienzos()
         {
-            var rec = EnLaSala("3 Sala");
+            var rec = EnLaSala("3 Cuadros");
             var parada = rec.Pieza.Parada;
             var marcos = parada.GetComponentsInChildren<Transform>(true).Where(t => t.name == "cuadro-con-hueco").ToList();
             Assert.Single(marcos);
@@ -112,7 +112,7 @@ namespace Paseo.Pruebas
             var rec = Arrancar();
             var parada = rec.Paradas.Single(p => p.Datos.tipo == "bosque");
             var quietas = parada.Piezas.ToDictionary(p => p, p => p.transform.rotation);   // de lejos no giran
-            EnLaSala("4 El", rec);
+            EnLaSala("4 Bosque", rec);
             var mirada = rec.Pieza;
             Esperar(4);
             var cam = rec.Camara.transform.position;
@@ -152,7 +152,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void ElPlatoTraeAlFrenteLaPiezaQueSeMiraYElAtrilMuestraSuCartela()
         {
-            var rec = EnLaSala("5 El");
+            var rec = EnLaSala("5 Plato");
             var parada = rec.Pieza.Parada;
             var cartela = Hijo<Renderer>(Hijo<Transform>(parada, "atril-compartido"), "cartela");
             for (int i = 0; i < 2; i++)
@@ -170,7 +170,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void ElCelularNuevoTiraLosStickersYLaCopiaDevuelveLaMayoria()
         {
-            var rec = EnLaSala("6 El");
+            var rec = EnLaSala("6 Tendedero");
             var parada = rec.Pieza.Parada;
             var tendal = parada.Tendal;
             var mirada = rec.Pieza;
@@ -205,7 +205,7 @@ namespace Paseo.Pruebas
             Assert.Same(foto, parada.Llegada);
             Assert.Equal((parada, parada.Piezas.Count - 1), (foto.Parada, foto.Indice));
             Assert.False(Visible(foto));                                   // escondida hasta llegar
-            EnLaSala("6 El", rec);
+            EnLaSala("6 Tendedero", rec);
             Assert.Same(foto, rec.Pieza);
             Assert.Null(parada.Sorpresa);
             Esperar(2.5f);
@@ -235,7 +235,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void LasSalasQueVienenSeMiranCerradasDesdeSuVistaConSuPanel()
         {
-            var rec = EnLaSala("8 Sala");
+            var rec = EnLaSala("8 Montaje");
             var montaje = rec.Paradas[rec.ParadaActual];
             Assert.Equal(("montaje", 8, 0), (montaje.Datos.tipo, montaje.Datos.numero, montaje.Piezas.Count));
             Assert.True(Registrado("[Paseo] voz: sala-8"));                // su voz, la de su lugar en la visita
@@ -299,7 +299,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void AlejarseDeLaPuertaSinCruzarlaTambienHaceBrotarElMuseo()
         {
-            var rec = EnLaSala("5 El");
+            var rec = EnLaSala("5 Plato");
             Assert.True(Hasta(() => Umbral.Cruzado, 1));
             Esperar(2);
             Assert.Equal(new[] { "Log: [Paseo] el museo aparece (lejos de la puerta)" },

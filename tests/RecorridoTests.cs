@@ -350,7 +350,7 @@ namespace Paseo.Pruebas
             // Con la sala cerrada, la ficha y sus botones se apagan: se sigue por la barra.
             Salto(() => Exposicion.Boton("1 Avenida"), 0);
             Salto(() => Exposicion.Boton("Sala siguiente"), 1);
-            Salto(() => Exposicion.Boton("4 El"), 3);
+            Salto(() => Exposicion.Boton("4 Bosque"), 3);
             Salto(() => Exposicion.Orden("arrastrar 900 360 400 360"), 4);
             Salto(() => Exposicion.Orden("arrastrar 400 360 900 360"), 3);
             Assert.Same(rec.Paradas[3].Llegada, rec.Pieza);

@@ -48,12 +48,12 @@ namespace Paseo.Pruebas
                 if (Exposicion.Muestra("Ahora no")) Exposicion.Boton("Ahora no");
                 return Exposicion.Registrado("[Paseo] Listo");
             }, 60f), "no llegó al Listo:\n" + string.Join("\n", Exposicion.Registro));
-            // La pantalla de carga cuenta las obras (17 colgadas y 1 del depósito) hasta la última.
-            Assert.Contains("Colgando las obras: 18 de 18", avance);
+            // La pantalla de carga cuenta las obras (19 colgadas y 1 del depósito) hasta la última.
+            Assert.Contains("Colgando las obras: 20 de 20", avance);
             Assert.True(avance.Count > 5, "la pantalla de carga no mostró el avance: " + string.Join(", ", avance));
 
-            // 6 salas, la plaza y 2 por venir; 17 obras colgadas y 1 en el depósito.
-            Assert.Contains(Exposicion.Registro, l => l.StartsWith("Log: [Paseo] Listo: 9 salas, 17 obras, camino de " +
+            // 6 salas, la plaza y 2 por venir; 19 obras colgadas y 1 en el depósito.
+            Assert.Contains(Exposicion.Registro, l => l.StartsWith("Log: [Paseo] Listo: 9 salas, 19 obras, camino de " +
                 Arranque.Camino.Largo.ToString("0") + " m, plaza de juegos con 6 juegos, 1 obras en el depósito, 10 voces, música de 0:02"));
             Assert.Contains("Warning: [Paseo] Falta la textura obras/fondo.png", Exposicion.Registro);
             Assert.Same(Texture2D.whiteTexture, Arranque.TexturasObras["c1"].fondo);
@@ -66,7 +66,7 @@ namespace Paseo.Pruebas
             var rec = UnityEngine.Object.FindAnyObjectByType<Recorrido>();
             Assert.Equal("estandartes pedestal cuadros bosque plato tendedero juegos montaje remodelacion",
                          string.Join(" ", rec.Paradas.Select(p => p.Datos.tipo)));
-            Assert.Equal(17, rec.Paradas.Sum(p => p.Piezas.Count));
+            Assert.Equal(19, rec.Paradas.Sum(p => p.Piezas.Count));
             var mundo = Arranque.Camino.transform.parent.Cast<Transform>().Select(t => t.name).ToList();
             foreach (var nombre in new[] { "pasto", "camino", "puerta", "sol", "arbol" })
                 Assert.Contains(nombre, mundo);

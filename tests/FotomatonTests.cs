@@ -59,10 +59,22 @@ namespace Paseo.Pruebas
             // Cuelga escondida en el tendedero, como sorpresa de la llegada, y la nube la tiene suelta.
             var tendedero = rec.Paradas.First(p => p.Datos.tipo == "tendedero");
             Assert.Equal(Fotomaton.Id, tendedero.Sorpresa.Datos.id);
-            Assert.Same(tendedero.Sorpresa, tendedero.Llegada);
+            var sorpresa = tendedero.Sorpresa;
+            Assert.Same(sorpresa, tendedero.Llegada);
+            Assert.DoesNotContain(sorpresa.GetComponentsInChildren<Renderer>(true), r => r.enabled);
             Assert.Equal(Fotomaton.Id, Juegos.Instancia.Foto.id);
             var nube = Juegos.Instancia.Buscar<Nube>();
             Assert.Contains(nube.GetComponentsInChildren<Pieza>(true), p => p.Datos.id == Fotomaton.Id);
+
+            // Al llegar al tendedero es la primera que se mira, y aparece.
+            Assert.True(Exposicion.Hasta(() => !rec.EnIntro, 30f));
+            foreach (var b in new[] { "Saltos", "6 Tendedero" })
+            {
+                Assert.True(Exposicion.Hasta(() => !rec.Saltando && Exposicion.Muestra(b), 5f));
+                Exposicion.Boton(b);
+            }
+            Assert.True(Exposicion.Hasta(() => rec.Pieza == sorpresa && Exposicion.Muestra("Vos, en el Museo"), 5f));
+            Assert.True(Exposicion.Hasta(() => sorpresa.GetComponentsInChildren<Renderer>(true).Any(r => r.enabled), 3f));
         }
 
         [Fact]

@@ -30,20 +30,6 @@ namespace Paseo.Pruebas
             Boton(texto);
         }
 
-        /// Arranca diciéndole que sí al fotomatón y a la foto.
-        static Recorrido ArrancarConFoto()
-        {
-            Arrancar(false);
-            Assert.True(Hasta(() =>
-            {
-                foreach (var b in new[] { "Sacarme una foto", "¡Me gusta!" })
-                    if (Muestra(b)) Boton(b);
-                return Registrado("[Paseo] Listo");
-            }, 60f));
-            Assert.True(Registrado("con la foto del fotomatón"));
-            return Object.FindAnyObjectByType<Recorrido>();
-        }
-
         static T Hijo<T>(Component c, string nombre) where T : Component =>
             c.GetComponentsInChildren<T>(true).First(x => x.name == nombre);
         static bool Visible(Component c) => c.GetComponentsInChildren<Renderer>(true).Any(r => r.enabled && r.gameObject.activeInHierarchy);
@@ -182,13 +168,13 @@ namespace Paseo.Pruebas
             var vista = Motor.Todos<CinemachineCamera>().Single(c => c.name == "Cam tendal").transform.position;
             Assert.True(Hasta(() => Cerca(rec, vista) < 0.01f, 3));
             Assert.True(Hasta(() => !tendal.Ocupado, 8));
-            Assert.Equal((1, 3, 0), (tendal.Migraciones, tendal.Caidos, tendal.Colgados));
+            Assert.Equal((1, 5, 0), (tendal.Migraciones, tendal.Caidos, tendal.Colgados));
             Assert.All(parada.Piezas, p => Assert.InRange(p.transform.position.y, 0f, 0.2f));
             Assert.True(Hasta(() => Muestra("0 stickers"), 1));
 
             Pulsar("Restaurar copia");
-            Assert.True(Hasta(() => tendal.Colgados == 2, 1.3f));   // 60 % de 3, hacia arriba
-            Assert.Equal(1, tendal.Caidos);
+            Assert.True(Hasta(() => tendal.Colgados == 3, 1.3f));   // 60 % de 5, hacia arriba
+            Assert.Equal(2, tendal.Caidos);
             Assert.True(Muestra("Cambiar de celular"));
             // y la cámara vuelve a la obra, que se cuelga para mirarla
             Assert.True(Hasta(() => Cerca(rec, vista) > 1f, 4));
@@ -197,30 +183,20 @@ namespace Paseo.Pruebas
         }
 
         [Fact]
-        public void LaFotoEsperaEnElTendalYUnStickerQueSeCaeSeLevantaConUnToque()
+        public void UnStickerQueSeCaeSoloDelTendalSeLevantaConUnToque()
         {
-            var rec = ArrancarConFoto();
-            var parada = rec.Paradas.Single(p => p.Datos.tipo == "tendedero");
-            var foto = parada.Sorpresa;
-            Assert.Same(foto, parada.Llegada);
-            Assert.Equal((parada, parada.Piezas.Count - 1), (foto.Parada, foto.Indice));
-            Assert.False(Visible(foto));                                   // escondida hasta llegar
-            EnLaSala("6 Tendedero", rec);
-            Assert.Same(foto, rec.Pieza);
-            Assert.Null(parada.Sorpresa);
-            Esperar(2.5f);
-            Assert.True(Visible(foto));
-            Assert.True(Muestra("Vos, en el Museo"));
-
-            // a pie, cada tanto se suelta un sticker
-            Pulsar("Caminata libre");
-            Assert.Equal(Modo.Libre, rec.Modo);
+            var rec = EnLaSala("6 Tendedero");                            // sin foto del fotomatón
+            var parada = rec.Pieza.Parada;
+            // con una foto abierta, cada tanto se suelta otra
             Assert.True(Hasta(() => parada.Tendal.Caidos == 1, 90), "no se cayó ninguno");
             Assert.True(Muestra("Se cayó un sticker"));
             var caido = parada.Piezas.Single(p => p.GetComponent<Caido>() != null);
+            Assert.NotSame(rec.Pieza, caido);
             Esperar(0.5f);
 
-            // mirarlo y tocarlo lo cuelga de nuevo
+            // a pie, mirarlo y tocarlo lo cuelga de nuevo
+            Pulsar("Caminata libre");
+            Assert.Equal(Modo.Libre, rec.Modo);
             var lamina = caido.GetComponentsInChildren<Renderer>(true).First(r => r.name == "lamina");
             rec.ColocarCaminanteEn(rec.PosicionCaminante, lamina.bounds.center);
             Cuadro();

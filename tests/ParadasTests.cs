@@ -217,7 +217,7 @@ namespace Paseo.Pruebas
             Assert.True(Registrado("[Paseo] voz: sala-8"));                // su voz, la de su lugar en la visita
             Assert.Null(rec.Pieza);
             Assert.True(Hasta(() => Cerca(rec, montaje.Sala.Vista.transform.position) < 0.01f, 2));
-            Assert.True(Muestra("Sala en montaje") && Muestra("Se está armando."));
+            Assert.True(Muestra("Sala en montaje") && Muestra("fragmentos") && Muestra("Se está armando."));
             // adentro flotan los fragmentos de las salas que vienen
             var fragmento = Hijo<Transform>(montaje, "fragmento");
             var antes = fragmento.position;
@@ -232,7 +232,7 @@ namespace Paseo.Pruebas
             Assert.Equal(("remodelacion", 9), (remodelacion.Datos.tipo, remodelacion.Datos.numero));
             Assert.True(Registrado("[Paseo] voz: sala-9"));
             Assert.True(Hasta(() => Cerca(rec, remodelacion.Sala.Vista.transform.position) < 0.01f, 2));
-            Assert.True(Muestra("Sala en remodelación"));
+            Assert.True(Muestra("Sala en remodelación") && Muestra("depósito"));
             Pulsar("Seguir la visita");
             Assert.True(rec.Viajando);
             // la obra que asoma de la arena no es una pieza de la sala

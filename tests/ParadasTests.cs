@@ -100,6 +100,7 @@ namespace Paseo.Pruebas
             var quietas = parada.Piezas.ToDictionary(p => p, p => p.transform.rotation);   // de lejos no giran
             EnLaSala("4 Bosque", rec);
             var mirada = rec.Pieza;
+            Assert.NotEmpty(Hijo<MeshFilter>(mirada, "lamina").sharedMesh.GetTriangles(3));   // b1, troquelada: tiene canto
             Esperar(4);
             var cam = rec.Camara.transform.position;
             foreach (var p in parada.Piezas)

@@ -30,20 +30,6 @@ namespace Paseo.Pruebas
             Boton(texto);
         }
 
-        /// Arranca diciéndole que sí al fotomatón y a la foto.
-        static Recorrido ArrancarConFoto()
-        {
-            Arrancar(false);
-            Assert.True(Hasta(() =>
-            {
-                foreach (var b in new[] { "Sacarme una foto", "¡Me gusta!" })
-                    if (Muestra(b)) Boton(b);
-                return Registrado("[Paseo] Listo");
-            }, 60f));
-            Assert.True(Registrado("con la foto del fotomatón"));
-            return Object.FindAnyObjectByType<Recorrido>();
-        }
-
         static T Hijo<T>(Component c, string nombre) where T : Component =>
             c.GetComponentsInChildren<T>(true).First(x => x.name == nombre);
         static bool Visible(Component c) => c.GetComponentsInChildren<Renderer>(true).Any(r => r.enabled && r.gameObject.activeInHierarchy);
@@ -73,7 +59,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void ElPedestalGiraHastaDejarDeFrenteLaPiezaQueSeMira()
         {
-            var rec = EnLaSala("2 Sala");
+            var rec = EnLaSala("2 Pedestal");
             var cuerpo = rec.Pieza;
             Assert.Equal(("pedestal", 0), (cuerpo.Parada.Datos.tipo, cuerpo.Indice));
             cuerpo.Parada.PoseDeInspeccion(cuerpo, out _, out var deFrente);
@@ -91,7 +77,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void UnCuadroConFondoVaEnSuMarcoYLosOtrosSonLienzos()
         {
-            var rec = EnLaSala("3 Sala");
+            var rec = EnLaSala("3 Cuadros");
             var parada = rec.Pieza.Parada;
             var marcos = parada.GetComponentsInChildren<Transform>(true).Where(t => t.name == "cuadro-con-hueco").ToList();
             Assert.Single(marcos);
@@ -110,8 +96,9 @@ namespace Paseo.Pruebas
             var rec = Arrancar();
             var parada = rec.Paradas.Single(p => p.Datos.tipo == "bosque");
             var quietas = parada.Piezas.ToDictionary(p => p, p => p.transform.rotation);   // de lejos no giran
-            EnLaSala("4 El", rec);
+            EnLaSala("4 Bosque", rec);
             var mirada = rec.Pieza;
+            Assert.NotEmpty(Hijo<MeshFilter>(mirada, "lamina").sharedMesh.GetTriangles(3));   // b1, troquelada: tiene canto
             Esperar(4);
             var cam = rec.Camara.transform.position;
             foreach (var p in parada.Piezas)
@@ -150,7 +137,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void ElPlatoTraeAlFrenteLaPiezaQueSeMiraYElAtrilMuestraSuCartela()
         {
-            var rec = EnLaSala("5 El");
+            var rec = EnLaSala("5 Plato");
             var parada = rec.Pieza.Parada;
             var cartela = Hijo<Renderer>(Hijo<Transform>(parada, "atril-compartido"), "cartela");
             for (int i = 0; i < 2; i++)
@@ -168,7 +155,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void ElCelularNuevoTiraLosStickersYLaCopiaDevuelveLaMayoria()
         {
-            var rec = EnLaSala("6 El");
+            var rec = EnLaSala("6 Tendedero");
             var parada = rec.Pieza.Parada;
             var tendal = parada.Tendal;
             var mirada = rec.Pieza;
@@ -180,13 +167,13 @@ namespace Paseo.Pruebas
             var vista = Motor.Todos<CinemachineCamera>().Single(c => c.name == "Cam tendal").transform.position;
             Assert.True(Hasta(() => Cerca(rec, vista) < 0.01f, 3));
             Assert.True(Hasta(() => !tendal.Ocupado, 8));
-            Assert.Equal((1, 3, 0), (tendal.Migraciones, tendal.Caidos, tendal.Colgados));
+            Assert.Equal((1, 5, 0), (tendal.Migraciones, tendal.Caidos, tendal.Colgados));
             Assert.All(parada.Piezas, p => Assert.InRange(p.transform.position.y, 0f, 0.2f));
             Assert.True(Hasta(() => Muestra("0 stickers"), 1));
 
             Pulsar("Restaurar copia");
-            Assert.True(Hasta(() => tendal.Colgados == 2, 1.3f));   // 60 % de 3, hacia arriba
-            Assert.Equal(1, tendal.Caidos);
+            Assert.True(Hasta(() => tendal.Colgados == 3, 1.3f));   // 60 % de 5, hacia arriba
+            Assert.Equal(2, tendal.Caidos);
             Assert.True(Muestra("Cambiar de celular"));
             // y la cámara vuelve a la obra, que se cuelga para mirarla
             Assert.True(Hasta(() => Cerca(rec, vista) > 1f, 4));
@@ -195,30 +182,20 @@ namespace Paseo.Pruebas
         }
 
         [Fact]
-        public void LaFotoEsperaEnElTendalYUnStickerQueSeCaeSeLevantaConUnToque()
+        public void UnStickerQueSeCaeSoloDelTendalSeLevantaConUnToque()
         {
-            var rec = ArrancarConFoto();
-            var parada = rec.Paradas.Single(p => p.Datos.tipo == "tendedero");
-            var foto = parada.Sorpresa;
-            Assert.Same(foto, parada.Llegada);
-            Assert.Equal((parada, parada.Piezas.Count - 1), (foto.Parada, foto.Indice));
-            Assert.False(Visible(foto));                                   // escondida hasta llegar
-            EnLaSala("6 El", rec);
-            Assert.Same(foto, rec.Pieza);
-            Assert.Null(parada.Sorpresa);
-            Esperar(2.5f);
-            Assert.True(Visible(foto));
-            Assert.True(Muestra("Vos, en el Museo"));
-
-            // a pie, cada tanto se suelta un sticker
-            Pulsar("Caminata libre");
-            Assert.Equal(Modo.Libre, rec.Modo);
+            var rec = EnLaSala("6 Tendedero");                            // sin foto del fotomatón
+            var parada = rec.Pieza.Parada;
+            // con una foto abierta, cada tanto se suelta otra
             Assert.True(Hasta(() => parada.Tendal.Caidos == 1, 90), "no se cayó ninguno");
             Assert.True(Muestra("Se cayó un sticker"));
             var caido = parada.Piezas.Single(p => p.GetComponent<Caido>() != null);
+            Assert.NotSame(rec.Pieza, caido);
             Esperar(0.5f);
 
-            // mirarlo y tocarlo lo cuelga de nuevo
+            // a pie, mirarlo y tocarlo lo cuelga de nuevo
+            Pulsar("Caminata libre");
+            Assert.Equal(Modo.Libre, rec.Modo);
             var lamina = caido.GetComponentsInChildren<Renderer>(true).First(r => r.name == "lamina");
             rec.ColocarCaminanteEn(rec.PosicionCaminante, lamina.bounds.center);
             Cuadro();
@@ -233,13 +210,13 @@ namespace Paseo.Pruebas
         [Fact]
         public void LasSalasQueVienenSeMiranCerradasDesdeSuVistaConSuPanel()
         {
-            var rec = EnLaSala("8 Sala");
+            var rec = EnLaSala("8 Montaje");
             var montaje = rec.Paradas[rec.ParadaActual];
             Assert.Equal(("montaje", 8, 0), (montaje.Datos.tipo, montaje.Datos.numero, montaje.Piezas.Count));
             Assert.True(Registrado("[Paseo] voz: sala-8"));                // su voz, la de su lugar en la visita
             Assert.Null(rec.Pieza);
             Assert.True(Hasta(() => Cerca(rec, montaje.Sala.Vista.transform.position) < 0.01f, 2));
-            Assert.True(Muestra("Sala en montaje") && Muestra("Se está armando."));
+            Assert.True(Muestra("Sala en montaje") && Muestra("fragmentos") && Muestra("Se está armando."));
             // adentro flotan los fragmentos de las salas que vienen
             var fragmento = Hijo<Transform>(montaje, "fragmento");
             var antes = fragmento.position;
@@ -254,7 +231,7 @@ namespace Paseo.Pruebas
             Assert.Equal(("remodelacion", 9), (remodelacion.Datos.tipo, remodelacion.Datos.numero));
             Assert.True(Registrado("[Paseo] voz: sala-9"));
             Assert.True(Hasta(() => Cerca(rec, remodelacion.Sala.Vista.transform.position) < 0.01f, 2));
-            Assert.True(Muestra("Sala en remodelación"));
+            Assert.True(Muestra("Sala en remodelación") && Muestra("depósito"));
             Pulsar("Seguir la visita");
             Assert.True(rec.Viajando);
             // la obra que asoma de la arena no es una pieza de la sala
@@ -267,7 +244,7 @@ namespace Paseo.Pruebas
         [Fact]
         public void AlejarseDeLaPuertaSinCruzarlaTambienHaceBrotarElMuseo()
         {
-            var rec = EnLaSala("5 El");
+            var rec = EnLaSala("5 Plato");
             Assert.True(Hasta(() => Umbral.Cruzado, 1));
             Esperar(2);
             Assert.Equal(new[] { "Log: [Paseo] el museo aparece (lejos de la puerta)" },

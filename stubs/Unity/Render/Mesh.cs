@@ -51,6 +51,7 @@ namespace UnityEngine
         }
 
         public Vector2[] uv => uvs.ToArray();
+        public int[] GetTriangles(int submesh) => submallas[submesh].ToArray();
 
         // Read without copying, for the raycast.
         internal List<Vector3> Vertices => vertices_;

@@ -69,15 +69,7 @@ namespace Paseo
             ocupados.Clear();
 
             var camino = Arranque.Camino;
-            // El recorrido muestreado cada dos metros alcanza para la caja.
-            var p0 = camino.Posicion(0);
-            float x0 = p0.x, x1 = p0.x, z0 = p0.z, z1 = p0.z;
-            for (float d = 0; d < camino.Largo; d += 2f)
-            {
-                var p = camino.Posicion(d);
-                x0 = Mathf.Min(x0, p.x); x1 = Mathf.Max(x1, p.x);
-                z0 = Mathf.Min(z0, p.z); z1 = Mathf.Max(z1, p.z);
-            }
+            Caja(camino, out float x0, out float x1, out float z0, out float z1);
             float ancho = x1 - x0 + 2 * MargenSuelo, largo = z1 - z0 + 2 * MargenSuelo;
             var suelo = Formas.Objeto("pasto", mundo, Malla.Losa(ancho, largo, 4f, 30f),
                 mat.Repetida(pasto, Color.white, 0.05f));
@@ -99,6 +91,19 @@ namespace Paseo
             Parada.Pisable(cinta);
         }
 
+        // El recorrido muestreado cada dos metros alcanza para la caja.
+        private static void Caja(Camino camino, out float x0, out float x1, out float z0, out float z1)
+        {
+            var p0 = camino.Posicion(0);
+            x0 = x1 = p0.x; z0 = z1 = p0.z;
+            for (float d = 0; d < camino.Largo; d += 2f)
+            {
+                var p = camino.Posicion(d);
+                x0 = Mathf.Min(x0, p.x); x1 = Mathf.Max(x1, p.x);
+                z0 = Mathf.Min(z0, p.z); z1 = Mathf.Max(z1, p.z);
+            }
+        }
+
         /// <summary>
         /// Scatters the park trees as direct children of the world. Candidates fall in the path's
         /// extent widened by Banda, and one is kept when its trunk is between LibreCamino and
@@ -109,14 +114,7 @@ namespace Paseo
         public static void Arboles(Transform mundo, Camino camino, List<Parada> paradas, Materiales mat)
         {
             var azar = new System.Random(Semilla);
-            var p0 = camino.Posicion(0);
-            float x0 = p0.x, x1 = p0.x, z0 = p0.z, z1 = p0.z;
-            for (float d = 0; d < camino.Largo; d += 2f)
-            {
-                var p = camino.Posicion(d);
-                x0 = Mathf.Min(x0, p.x); x1 = Mathf.Max(x1, p.x);
-                z0 = Mathf.Min(z0, p.z); z1 = Mathf.Max(z1, p.z);
-            }
+            Caja(camino, out float x0, out float x1, out float z0, out float z1);
             for (int i = 0; i < Intentos; i++)
             {
                 // Se sortean los tres números siempre, sirva o no el lugar, para que la

@@ -48,8 +48,11 @@ namespace Paseo
         {
             if (inicio >= 0f) { Animar(Time.time - inicio); return; }
             var r = Recorrido.Instancia;
-            // The cooldown gates both the tour and the free-look triggers.
-            if (r == null || r.Camara == null || Time.time < proximo) return;
+            if (r == null || r.Camara == null) return;
+            // Leaving the piece clears yaMirado even during the cooldown, which gates both the tour
+            // and the free-look triggers.
+            if (r.Pieza != Pieza) yaMirado = false;
+            if (Time.time < proximo) return;
             // Lo encuadra el recorrido o, en modo libre, la cámara lo mira de cerca
             if (r.Pieza == Pieza)
             {

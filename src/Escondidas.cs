@@ -122,6 +122,8 @@ namespace Paseo
             cuenta = RecorridoLab.Pedido() ? 4 : 10;
             // The first number appears 0.6 s after entering.
             proximaCuenta = Time.time + 0.6f;
+            // The status line waits for it too, so it never reads one more than the count.
+            proximoEstado = proximaCuenta;
             hallados = 0;
             // Only switches camera when this game is the active one.
             if (plaza.Activo == this && Camara != null) plaza.Rec.ActivarCamara(Camara);
@@ -392,14 +394,14 @@ namespace Paseo
                     // Marks the flight finished so Volando turns false.
                     if (v >= 1f) e.VueloInicio = -1f;
                 }
-                else if (!e.Volando && e.Sacudida > 0f)
+                else if (e.Sacudida > 0f)
                 {
                     // A shake at 1 decays in about 0.7 s. The last frame clamps to 0, so the scale
                     // returns to exactly 1.
                     e.Sacudida = Mathf.Max(0f, e.Sacudida - Time.deltaTime * 1.4f);
-                    var baseRot = e.Hallado ? e.RotCasa : e.RotLugar;
-                    // The wobble is about the Z axis, up to 9° at 38 rad/s, around home when found
-                    // or around the hiding spot otherwise.
+                    var baseRot = e.Hallado && !e.Volando ? e.RotCasa : e.RotLugar;
+                    // The wobble is about the Z axis, up to 9° at 38 rad/s, around home once back
+                    // there or around the hiding spot otherwise, also while a found one waits to fly.
                     t.rotation = baseRot * Quaternion.Euler(0f, 0f, Mathf.Sin(Time.time * 38f) * 9f * e.Sacudida);
                     t.localScale = Vector3.one * (1f + 0.12f * e.Sacudida);
                 }

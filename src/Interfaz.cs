@@ -1135,7 +1135,7 @@ namespace Paseo
             {
                 var j2 = j;
                 var b = Boton(plazaJuegos, j.Nombre + "  ·  " + j.Linea, () => entrar(j2), false, 14);
-                b.GetComponentInChildren<Text>().fontStyle = FontStyle.Normal;
+                b.GetComponentInChildren<Text>().font = regular;
             }
         }
 

@@ -115,6 +115,7 @@ namespace Paseo
                 // until a level is chosen.
                 Encajar(f, sonar: false);
                 f.t.localPosition = f.pos = f.posObj;
+                f.giro = f.giroObj;
                 f.t.localRotation = Quaternion.identity;
             }
             terminado = true;

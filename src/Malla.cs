@@ -78,8 +78,10 @@ namespace Paseo
         /// lleva la UV dada la vuelta.
         private static void Cara(Constructor c, int s, PiezaDatos d, float esc, float z, bool dorso)
         {
-            // The corners go through Punto in SVG units in the order bottom-left, top-left,
-            // top-right, bottom-right; Quad settles the winding from the facing direction.
+            // The face is the whole image, 0 to 1 in the units of caja (as Fotomaton's photo
+            // sticker gives them), so the UVs cover the whole texture. The corners go in the order
+            // bottom-left, top-left, top-right, bottom-right; Quad settles the winding from the
+            // facing direction.
             var a = Punto(d, esc, 0, 0, z); var b = Punto(d, esc, 0, 1, z);
             var e = Punto(d, esc, 1, 1, z); var f = Punto(d, esc, 1, 0, z);
             // A back face points toward +z and mirrors u, so its image reads correctly from

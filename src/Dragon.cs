@@ -59,7 +59,6 @@ namespace Paseo
                 if (!yaMirado && r.AnguloListo) { yaMirado = true; Lanzar(); }
                 return;
             }
-            yaMirado = false;
             if (r.Modo != Paseo.Modo.Libre || r.Pieza != null) return;
             var vista = r.Camara.transform;
             var al = Pieza.Foco.position - vista.position;

@@ -228,8 +228,8 @@ namespace Paseo {
             Formas.Cubo(placa, new Vector3(0, 0, 0.013f), new Vector3(0.5f, 0.31f, 0.025f), negro, false);  // marco
             // An explicit texture overrides the piece's own label; the plate uses this to start on
             // its first piece.
-            var mat2 = this.mat.Textura(cartela != null ? cartela : texturas[p.Datos.id].cartela, true, 0.15f);
-            var carta = Formas.Objeto("cartela", placa, Malla.Plano(0.46f, 0.27f, 0.5f, 0.5f, false), mat2);
+            var matCartela = this.mat.Textura(cartela != null ? cartela : texturas[p.Datos.id].cartela, true, 0.15f);
+            var carta = Formas.Objeto("cartela", placa, Malla.Plano(0.46f, 0.27f, 0.5f, 0.5f, false), matCartela);
             carta.transform.localPosition = new Vector3(0, 0, -0.001f);
             if (p != null) {
                 p.Atril = raiz;
@@ -237,7 +237,7 @@ namespace Paseo {
                 // stand at (0,0,0) with reader (0,1,5) gives (0,0,0.8).
                 var hacia = lector - posSuelo; hacia.y = 0;
                 p.PuntoDeLectura = posSuelo + hacia.normalized * 0.8f;
-            } else cartelaCompartida = mat2;
+            } else cartelaCompartida = matCartela;
             return raiz;
         }
 
@@ -282,9 +282,9 @@ namespace Paseo {
                 var p = Nueva(Datos.piezas[i], Estilo.Estandarte, 1.5f, 0.02f, transform, pos, rot);
                 if (Sonido.Instancia != null) Sonido.Instancia.Flamear(p.transform);
                 // el atril, un metro por delante del mástil y a un costado
-                Vector3 haciaArr = rot * Vector3.back;
-                Vector3 frente = poste + haciaArr * 1f + rot * Vector3.right * 1.05f;
-                Atril(Piezas[i], frente, frente + haciaArr * 2f);
+                Vector3 haciaLector = rot * Vector3.back;
+                Vector3 delante = poste + haciaLector * 1f + rot * Vector3.right * 1.05f;
+                Atril(Piezas[i], delante, delante + haciaLector * 2f);
             }
         }
 
@@ -451,7 +451,7 @@ namespace Paseo {
             // las más cercanas a la marca, primero
             pos.Sort((x, y) => Vector3.Distance(x, Punto).CompareTo(Vector3.Distance(y, Punto)));
 
-            var base2 = mat.Color(new Color(0.24f, 0.24f, 0.26f), 0.3f);
+            var matBase = mat.Color(new Color(0.24f, 0.24f, 0.26f), 0.3f);
             for (int i = 0; i < pos.Count; i++) {
                 var d = Datos.piezas[i];
                 float alto = d.clase == "sticker" ? 2.1f : 1.45f;
@@ -462,7 +462,7 @@ namespace Paseo {
                 Quaternion rot = Formas.MirandoA(p, Punto) * Quaternion.Euler(0, (float)(azar.NextDouble() * 40 - 20), 0);
                 var pieza = Nueva(d, Estilo.Cuerpo, alto, alto * 0.13f, transform, p + Vector3.up * 0.1f, rot);
                 // The base is sized from the created piece's width, so it must come after Nueva.
-                Formas.Cubo(transform, p + Vector3.up * 0.05f, new Vector3(pieza.Ancho * 0.7f, 0.1f, alto * 0.13f + 0.3f), base2, true, rot);
+                Formas.Cubo(transform, p + Vector3.up * 0.05f, new Vector3(pieza.Ancho * 0.7f, 0.1f, alto * 0.13f + 0.3f), matBase, true, rot);
                 // el atril a un metro por delante de la pieza y a un costado, de frente al lector
                 Vector3 haciaLector = rot * Vector3.back;
                 Vector3 delante = p + haciaLector * 1.1f
@@ -471,14 +471,14 @@ namespace Paseo {
             }
             // Counted before the trees are added, so the eye loop starts at this stop's entries
             // and gives eyes to every second one.
-            int ojosAntes = Mundo.ArbolesPos.Count;
+            int arbolesAntes = Mundo.ArbolesPos.Count;
             Mundo.ArbolesAlrededor(transform, Centro, 7.5f, 11f, 14, izq, mat, azar);
             var mirador = gameObject.AddComponent<Mirador>();
             // Built after all pieces exist, because it receives the finished list.
             mirador.Armar(this, Piezas);
             if (ojos != null) {
                 var matOjos = mat.Textura(ojos, true, 0.3f);
-                for (int i = ojosAntes; i < Mundo.ArbolesPos.Count; i += 2)
+                for (int i = arbolesAntes; i < Mundo.ArbolesPos.Count; i += 2)
                     mirador.AgregarOjos(Mundo.ArbolesPos[i].Item1, Mundo.ArbolesPos[i].Item2, matOjos);
             }
 
@@ -529,10 +529,10 @@ namespace Paseo {
             Vector3 costado = Vector3.Cross(Vector3.up, frente);
             // The single stand is 2.5 m toward the path and 1.9 m to the side, facing further
             // along frente.
-            Vector3 contrario = baseP + frente * 2.5f + costado * 1.9f;
-            Atril(null, contrario, contrario + frente * 2, 1, texturas[orden[0].id].cartela);
+            Vector3 delante = baseP + frente * 2.5f + costado * 1.9f;
+            Atril(null, delante, delante + frente * 2, 1, texturas[orden[0].id].cartela);
             // All plate pieces share one reading point, 0.8 m from the one stand.
-            foreach (var p in Piezas) p.PuntoDeLectura = contrario + frente * 0.8f;
+            foreach (var p in Piezas) p.PuntoDeLectura = delante + frente * 0.8f;
             // Starts rotated so the first piece sits at the front; needs at least one piece.
             yawGiro = YawParaFrente(Piezas[0]);
         }

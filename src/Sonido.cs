@@ -71,7 +71,7 @@ namespace Paseo
             // The ambience is 2D (spatialBlend 0), so it sounds the same wherever the listener is.
             ambiente = gameObject.AddComponent<AudioSource>();
             ambiente.clip = Ambiente();
-            ambiente.loop = true; ambiente.volume = 0.2f; ambiente.spatialBlend = 0f;
+            ambiente.loop = true; ambiente.volume = VolumenAmbiente; ambiente.spatialBlend = 0f;
             ambiente.Play();
             efectos = gameObject.AddComponent<AudioSource>(); efectos.spatialBlend = 0f;
             // These calls consume azar in sequence; Ambiente above has already drawn its samples,
@@ -86,7 +86,7 @@ namespace Paseo
             obturador = Obturador();
             pip = Notas("pip", new float[] { 880f }, 0f, 0.12f, 0.25f);
             pipAlto = Notas("pip-alto", new float[] { 1320f }, 0f, 0.3f, 0.25f);
-            traqueteo = Traqueteo(); fuego = Fuego(); caida = Caida(); zumbido = Zumbido(); puerta = CrujidoPuerta(); sonajero = Granitos();
+            traqueteo = Traqueteo(); fuego = Fuego(); caida = Caida(); zumbido = Zumbido(); puerta = CrujidoPuerta(); sonajero = Sonajero();
             for (int v = 0; v < tacones.Length; v++) tacones[v] = Taco(v);
             // The music and voice sources are created here, so Update and Anunciar never run
             // before they exist.
@@ -263,9 +263,9 @@ namespace Paseo
         {
             // Each call adds another source to the object. Spatial blend 0.6 keeps the sound
             // partly 2D, so it stays audible at a distance.
-            AudioSource as1 = donde.gameObject.AddComponent<AudioSource>();
-            as1.clip = traqueteo; as1.loop = true; as1.spatialBlend = 0.6f; as1.volume = 0.45f; as1.playOnAwake = false;
-            return as1;
+            AudioSource fuente = donde.gameObject.AddComponent<AudioSource>();
+            fuente.clip = traqueteo; fuente.loop = true; fuente.spatialBlend = 0.6f; fuente.volume = 0.45f; fuente.playOnAwake = false;
+            return fuente;
         }
         public void SonarLlegada(Vector3 donde)
         {
@@ -370,7 +370,7 @@ namespace Paseo
             // Each strike has partials at 1, 2.76 and 5.4 times its pitch. They are weighted 1,
             // 1/2 and 1/3, and decay with time constants of 0.7, 0.32 and 0.14 s, so the upper
             // partials fade first.
-            float[] notas = { 1046.5f, 1318.5f, 1568 }, ratios = { 1f, 2.76f, 5.4f }, caida = { 0.7f, 0.32f, 0.14f };
+            float[] notas = { 1046.5f, 1318.5f, 1568 }, ratios = { 1f, 2.76f, 5.4f }, decaimiento = { 0.7f, 0.32f, 0.14f };
             for (int r = 0; r < notas.Length; r++)
             {
                 int empieza = (int)(Frecuencia * 0.17f * r);
@@ -378,7 +378,7 @@ namespace Paseo
                 {
                     float t = (i - empieza) / (float)Frecuencia;
                     for (int a = 0; a < ratios.Length; a++)
-                        d[i] += 0.12f / (a + 1) * Mathf.Exp(-t / caida[a]) * Mathf.Sin(2 * Mathf.PI * notas[r] * ratios[a] * t);
+                        d[i] += 0.12f / (a + 1) * Mathf.Exp(-t / decaimiento[a]) * Mathf.Sin(2 * Mathf.PI * notas[r] * ratios[a] * t);
                 }
             }
             return Clip("campana", d);
@@ -530,8 +530,7 @@ namespace Paseo
         /// <summary>Obturador de cámara: dos chasquidos secos y un roce de fondo.</summary>
         private AudioClip Obturador()
         {
-            // 0.16 s clip. The local variable tela below is the click envelope, not the field of
-            // that name.
+            // 0.16 s clip.
             int n = 3528; float[] d = new float[n]; float z = 0;
             for (int i = 0; i < n; i++)
             {
@@ -539,8 +538,8 @@ namespace Paseo
                 z += 0.3f * ((float)azar.NextDouble() * 2 - 1 - z);
                 // Two 4 ms noise snaps, at 0 s and at 0.08 s. The step factor keeps the second one
                 // silent before 0.08 s.
-                float tela = Mathf.Exp(-t / 0.004f) + Mathf.Exp(-Mathf.Max(0, t - 0.08f) / 0.004f) * (t > 0.08f ? 1 : 0);
-                d[i] = 0.6f * tela * ((float)azar.NextDouble() * 2 - 1) + 0.25f * z * Mathf.Exp(-t / 0.05f);
+                float chasquido = Mathf.Exp(-t / 0.004f) + Mathf.Exp(-Mathf.Max(0, t - 0.08f) / 0.004f) * (t > 0.08f ? 1 : 0);
+                d[i] = 0.6f * chasquido * ((float)azar.NextDouble() * 2 - 1) + 0.25f * z * Mathf.Exp(-t / 0.05f);
             }
             return Clip("obturador", d);
         }
@@ -651,7 +650,7 @@ namespace Paseo
         }
 
         /// <summary>Sonajero: muchos golpecitos agudos y breves, más juntos al principio.</summary>
-        private AudioClip Granitos()
+        private AudioClip Sonajero()
         {
             // 0.6 s holding 70 ticks. Onsets fall within the first 85% of the clip.
             int n = (int)(Frecuencia * 0.6f);

@@ -68,7 +68,7 @@ namespace Paseo
                 u.grupos.Add(g);
             }
             // Sorted by ascending distance; Brotar sets reveal times from the same distances.
-            u.grupos.Sort((a, b2) => a.distancia.CompareTo(b2.distancia));
+            u.grupos.Sort((a, b) => a.distancia.CompareTo(b.distancia));
             Debug.Log("[Paseo] umbral: " + u.grupos.Count + " partes del museo esperan del otro lado de la puerta");
         }
 
@@ -162,11 +162,11 @@ namespace Paseo
             var haciaCam = cam.transform.position - puerta.position;
             // lado is the camera's signed distance along the door's forward axis.
             float lado = Vector3.Dot(haciaCam, puerta.forward);
-            float ancho = Mathf.Abs(Vector3.Dot(haciaCam, puerta.right));
+            float lateral = Mathf.Abs(Vector3.Dot(haciaCam, puerta.right));
             // A crossing counts only when going from the negative side to the non-negative side
             // within 1.3 units of the door's centre. A NaN ladoAnterior fails < 0, so the first
             // checked frame is never a crossing.
-            bool cruzo = ladoAnterior < 0f && lado >= 0f && ancho < 1.3f;
+            bool cruzo = ladoAnterior < 0f && lado >= 0f && lateral < 1.3f;
             haciaCam.y = 0f;
             // Measured on the ground plane, because y was cleared above.
             bool lejos = haciaCam.magnitude > 12f;

@@ -899,19 +899,19 @@ namespace Paseo
             // chosen.
             Pieza mejor = null;
             float mejorAngulo = 38f;
-            var lejos = ojos.position;
-            var anda = ojos.forward;
+            var ojosPos = ojos.position;
+            var mirada = ojos.forward;
             foreach (var parada in Paradas)
             {
                 // Stops farther than their radius plus 8 from the walker are skipped entirely.
                 if (Vector3.Distance(caminante.position, parada.Centro) > parada.Radio + 8f) continue;
                 foreach (var p in parada.Piezas)
                 {
-                    var desde = p.Foco.position - lejos;
+                    var desde = p.Foco.position - ojosPos;
                     // A piece counts only if its focus is within its size plus 3.2 of the eyes;
                     // among those, the smallest angle to the gaze wins.
                     if (desde.magnitude > p.Tamano + 3.2f) continue;
-                    float a = Vector3.Angle(anda, desde);
+                    float a = Vector3.Angle(mirada, desde);
                     if (a < mejorAngulo) { mejorAngulo = a; mejor = p; }
                 }
             }
@@ -1049,14 +1049,14 @@ namespace Paseo
                     break;
 
                 case Modo.Saltos:
-                    bool era = Viajando;
+                    bool viajaba = Viajando;
                     Viajando = false;
                     if (Pieza == null)
                     {
                         // Target: the trip's destination if a trip was under way, otherwise the
                         // current stop, otherwise the next stop ahead; coming from Libre, the stop
                         // nearest the walker overrides all of these.
-                        int k = era ? viajeDestino
+                        int k = viajaba ? viajeDestino
                             : (ParadaActual >= 0 ? ParadaActual : SiguienteParada(distRiel));
                         // A pie, a la parada más cercana al caminante.
                         if (anterior == Modo.Libre) k = ParadaMasCercana(caminante.position);

@@ -56,7 +56,7 @@ namespace Paseo
         }
 
         Vector3 PosicionT(float t) =>
-            (Vector3)Contenedor.EvaluatePosition(t);
+            Contenedor.EvaluatePosition(t);
 
         /// <summary>
         /// Wraps any distance into [0, Largo). With Largo 100, −3 becomes 97 and 230 becomes 30.
@@ -89,7 +89,7 @@ namespace Paseo
         // Rumbo sobre el terreno: la tangente de la curva se aplana en Y.
         public Vector3 Direccion(float d)
         {
-            Vector3 t = (Vector3)Contenedor.EvaluateTangent(T(d));
+            Vector3 t = Contenedor.EvaluateTangent(T(d));
             t.y = 0;
             // A vertical or zero tangent falls back to world forward so callers always get a unit
             // vector.

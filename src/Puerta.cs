@@ -60,14 +60,14 @@ namespace Paseo
         {
             float u = camino.Normalizar(-2.5f);
             Vector3 pos = camino.Posicion(u);
-            Vector3 norma = camino.Direccion(u);
+            Vector3 rumbo = camino.Direccion(u);
 
             var go = new GameObject("puerta");
             go.transform.SetParent(raiz, false);
             go.transform.position = pos;
             // The door's forward axis is the path direction at that point, and Umbral measures
             // which side of the door the camera is on along this axis.
-            go.transform.rotation = Quaternion.LookRotation(norma);
+            go.transform.rotation = Quaternion.LookRotation(rumbo);
             var p = go.AddComponent<Puerta>();
             Instancia = p;
             Mundo.Ocupar(pos);
@@ -101,14 +101,14 @@ namespace Paseo
 
             // Each tuple gives x, height above ground, width, height and color. The strips sit at
             // z −0.0435, just outside the −z panels, whose faces reach about −0.041.
-            foreach (var (x, alto, ancho, alzado, color) in new[]
+            foreach (var (x, alzado, ancho, alto, color) in new[]
             {
                 (0.86f, 0.34f, 0.240f, 0.170f, new Color(0.78f, 0.52f, 0.48f)),
                 (1.08f, 0.38f, 0.150f, 0.210f, new Color(0.82f, 0.70f, 0.50f)),
                 (0.50f, 0.27f, 0.180f, 0.100f, new Color(0.72f, 0.73f, 0.70f)),
                 (0.75f, 1.47f, 0.600f, 0.090f, new Color(0.75f, 0.75f, 0.72f))
             })
-                Formas.Cubo(p.hoja, new Vector3(x, alto, -0.0435f), new Vector3(ancho, alzado, 0.004f), mat.Color(color, 0.1f), false);
+                Formas.Cubo(p.hoja, new Vector3(x, alzado, -0.0435f), new Vector3(ancho, alto, 0.004f), mat.Color(color, 0.1f), false);
 
             // Del lado de acá de la puerta, a un costado del camino: el plano del museo,
             // mirando hacia por donde llega el visitante.
@@ -116,8 +116,8 @@ namespace Paseo
             {
                 // The board's centre is 2.9 units along the negative of Camino.Izquierda, at the
                 // parameter for −0.6. It turns toward the path point at −6.
-                float up = camino.Normalizar(-0.6f);
-                Vector3 medio = camino.Posicion(up) - camino.Izquierda(up) * 2.9f;
+                float uPlano = camino.Normalizar(-0.6f);
+                Vector3 medio = camino.Posicion(uPlano) - camino.Izquierda(uPlano) * 2.9f;
                 Vector3 hacia = camino.Posicion(camino.Normalizar(-6f)); // por donde llega el visitante
                 var cuadro = new GameObject("plano").transform;
                 cuadro.SetParent(raiz, false);

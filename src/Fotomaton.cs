@@ -214,9 +214,9 @@ namespace Paseo
                     float dx = x + 0.5f - 128f, dy = y + 0.5f - 128f;
                     // A radius of 118 in 256 is 0.4609375, the same ratio as 236 in 512, so the
                     // silhouette matches the print's edge.
-                    float w2 = Mathf.Clamp01(118f - Mathf.Sqrt(dx * dx + dy * dy) + 0.5f);
+                    float dentro = Mathf.Clamp01(118f - Mathf.Sqrt(dx * dx + dy * dy) + 0.5f);
                     // RGB stays white; only alpha carries the shape.
-                    sil[y * 256 + x] = new Color32(255, 255, 255, (byte)(w2 * 255));
+                    sil[y * 256 + x] = new Color32(255, 255, 255, (byte)(dentro * 255));
                 }
             silueta = new Texture2D(256, 256, TextureFormat.RGBA32, true, false) { name = "foto-silueta", wrapMode = TextureWrapMode.Clamp };
             silueta.SetPixels32(sil);
@@ -265,10 +265,10 @@ namespace Paseo
         // Recorrido: pregunta, cámara, cuenta atrás, destello y sticker.
         public IEnumerator Correr(Interfaz ui)
         {
-            // modo is the test image path, and pedido marks an automatic run.
-            string modo = RecorridoLab.FotoPrueba();
+            // rutaPrueba is the test image path, and pedido marks an automatic run.
+            string rutaPrueba = RecorridoLab.FotoPrueba();
             bool pedido = RecorridoLab.Pedido();
-            if (pedido && modo == null)   // recorrido automático sin foto prueba: se salta
+            if (pedido && rutaPrueba == null)   // recorrido automático sin foto prueba: se salta
             {
                 Terminado = true;
                 yield break;
@@ -296,7 +296,7 @@ namespace Paseo
             {
                 // The 2x2 size is replaced by the decoded image's own size in LoadImage.
                 prueba = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-                ImageConversion.LoadImage(prueba, File.ReadAllBytes(modo), false);
+                ImageConversion.LoadImage(prueba, File.ReadAllBytes(rutaPrueba), false);
             }
             // Each pass is one attempt; only «Otra vez» loops back.
             while (true)

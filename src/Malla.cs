@@ -49,7 +49,7 @@ namespace Paseo
             // The front pane sits zF further toward -z than the drawing side, so the two never
             // share a depth. zF is 3% of the thickness but never under 1.5 mm; for example,
             // espesor 0.02 gives 0.0006, so zF = 0.0015 and the front lands at z = -0.0115.
-            float zF = Mathf.Max(0.0015f, espesor * 0.03f * 1f); // el vidrio nunca se sale del canto
+            float zF = Mathf.Max(0.0015f, espesor * 0.03f); // el vidrio nunca se sale del canto
 
             // A renderer matches materials to submeshes by index, so the order 0 front, 1 drawing,
             // 2 back, 3 edge must stay as it is.

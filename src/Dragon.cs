@@ -22,7 +22,7 @@ namespace Paseo
         /// Compared with Time.time, so the first spin can only start 4 s after startup.
         /// </summary>
         float proximo = 4f;          // primer aviso, poco después de llegar
-        bool lanzado;
+        bool fuegoLanzado;
         const float Espera = 22f;    // tiempo entre un aviso y el siguiente
         const float Distancia = 4.5f;
         /// <summary>
@@ -40,7 +40,7 @@ namespace Paseo
             // Calls made during a spin are ignored.
             if (inicio >= 0f) return;
             inicio = Time.time;
-            lanzado = false;
+            fuegoLanzado = false;
             Sonar(s => s.SonarVuelta());
         }
 
@@ -61,10 +61,10 @@ namespace Paseo
             }
             if (r.Modo != Paseo.Modo.Libre || r.Pieza != null) return;
             var vista = r.Camara.transform;
-            var al = Pieza.Foco.position - vista.position;
+            var haciaPieza = Pieza.Foco.position - vista.position;
             // A dot product above 0.55 means the piece lies within about 57° of the view
             // direction.
-            if (al.magnitude < Distancia && Vector3.Dot(vista.forward, al.normalized) > 0.55f)
+            if (haciaPieza.magnitude < Distancia && Vector3.Dot(vista.forward, haciaPieza.normalized) > 0.55f)
                 Lanzar();
         }
 
@@ -85,9 +85,9 @@ namespace Paseo
             Pieza.GiroExtra = ang;
 
             // Fires once per spin, during the return half.
-            if (!lanzado && t >= 1.15f)                     // el fuego, al volver
+            if (!fuegoLanzado && t >= 1.15f)                     // el fuego, al volver
             {
-                lanzado = true;
+                fuegoLanzado = true;
                 Veces++;
                 Sonar(s => s.SonarFuego());
                 // Y la interfaz se enciende con el fuego

@@ -30,8 +30,7 @@ namespace Paseo
             {
                 // At each step the unlit third shifts by one bulb. The rest alternate A and B by
                 // even or odd index, so a bulb keeps its color whenever it is lit.
-                int color = (i + f) % 3;
-                luces[i].sharedMaterial = color == 0 ? apagada : (i % 2 == 0 ? luzA : luzB);
+                luces[i].sharedMaterial = (i + f) % 3 == 0 ? apagada : (i % 2 == 0 ? luzA : luzB);
             }
         }
     }

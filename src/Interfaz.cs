@@ -363,7 +363,7 @@ namespace Paseo
             var rt = Nuevo("modos", lienzo);
             Anclar(rt, new Vector2(1f, 1f), new Vector2(-16f, -16f));
             Fondo(rt, Papel);
-            var grupo = Grupo<HorizontalLayoutGroup>(rt, 4, new RectOffset(6, 6, 6, 6));
+            Grupo<HorizontalLayoutGroup>(rt, 4, new RectOffset(6, 6, 6, 6));
             Ajustar(rt);
 
             string[] nombres = { "Visita guiada", "Caminata libre", "Saltos" };
@@ -609,8 +609,7 @@ namespace Paseo
             // Progress is clamped to 0–1. For example, 0.25 sets anchorMax.x to 0.25, so the fill
             // covers 80 of the bar's 320 units; values below 0 or above 1 are pinned to the ends.
             cargandoTexto.text = texto;
-            var rt = (RectTransform)cargandoBarra.transform;
-            rt.anchorMax = new Vector2(Mathf.Clamp01(avance), 1f);
+            cargandoBarra.rectTransform.anchorMax = new Vector2(Mathf.Clamp01(avance), 1f);
         }
 
         public void Listo()
@@ -1445,7 +1444,7 @@ namespace Paseo
             var t = new Texture2D(W, H, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp, filterMode = FilterMode.Bilinear };
             var pixeles = new Color32[W * H];
             var brasa = new Color(0.78f, 0.12f, 0.03f);
-            var amarillo = new Color(1.00f, 0.45f, 0.06f);
+            var naranja = new Color(1.00f, 0.45f, 0.06f);
             var centro = new Color(1.00f, 0.86f, 0.35f);
             float v = k * 0.42f;
             for (int y = 0; y < H; y++)
@@ -1459,7 +1458,7 @@ namespace Paseo
                     float ruido = Mathf.PerlinNoise(nx * 7f + 3.1f, ny * 3.2f - v) * 0.6f
                                 + Mathf.PerlinNoise(nx * 16f + 11f, ny * 7f - k * 0.9f) * 0.4f;
                     float i = Mathf.Clamp01(1.3f - ny * 1.15f + (ruido - 0.5f) * 1.2f);
-                    var c = i < 0.5f ? Color.Lerp(brasa, amarillo, i / 0.5f) : Color.Lerp(amarillo, centro, (i - 0.5f) / 0.5f);
+                    var c = i < 0.5f ? Color.Lerp(brasa, naranja, i / 0.5f) : Color.Lerp(naranja, centro, (i - 0.5f) / 0.5f);
                     c.a = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.08f, 0.55f, i)) * 0.94f;
                     pixeles[y * W + x] = c;
                 }
@@ -1493,10 +1492,9 @@ namespace Paseo
                 // sube los primeros 0,25 s y se apaga el último 35 %
                 float subir = Mathf.SmoothStep(0f, 1f, t / 0.25f);
                 // Example with dur 2: bajar stays at 1 until t = 1.3, is about 0.80 at t = 1.5,
-                // and reaches 0 at t = 2. alfa takes the lower of the rise and fall curves.
+                // and reaches 0 at t = 2. The alpha takes the lower of the rise and fall curves.
                 float bajar = Mathf.SmoothStep(0f, 1f, (dur - t) / (dur * 0.35f));
-                float alfa = Mathf.Min(subir, bajar);
-                fuego.alpha = alfa;
+                fuego.alpha = Mathf.Min(subir, bajar);
                 // About 11 frame changes per second, cycling through the 8 frames: t = 0.5 shows
                 // frame 5, and t = 1 shows frame 11 mod 8 = 3.
                 fuegoImagen.texture = fuegoCuadros[((int)(t * 11f)) % fuegoCuadros.Length];
@@ -1519,11 +1517,11 @@ namespace Paseo
         }
 
         // Botón de los controles con la acción propia de la sala.
-        private void ArmarAccion(RectTransform controles)
+        private void ArmarAccion(RectTransform padre)
         {
             // The action chains null checks through rec, Pieza, Parada and Accion, so a click with
             // any link missing only plays the click sound. The row starts inactive.
-            filaAccion = Nuevo("accion", controles).gameObject;
+            filaAccion = Nuevo("accion", padre).gameObject;
             Grupo<HorizontalLayoutGroup>(filaAccion.transform as RectTransform, 4, new RectOffset(0, 0, 0, 0)).childAlignment = TextAnchor.MiddleRight;
             accionBoton = Boton(filaAccion.transform, "", () => rec?.Pieza?.Parada?.Accion?.Invoke(), false, 15);
             accionTexto = accionBoton.GetComponentInChildren<Text>();

@@ -37,7 +37,7 @@ namespace Paseo
             /// decay there, is never below 0.5 while in the cloud, and decides rank, size and which
             /// one falls.
             /// </summary>
-            public float w;
+            public float veces;
             /// <summary>
             /// Temporary extra weight given on entry; it fades with a ten-second time constant in
             /// Update and is reset to zero when the sticker falls.
@@ -125,14 +125,14 @@ namespace Paseo
 
             // Un poste por cada sticker que va a colgar, repartidos alrededor del aro.
             postes = new Vector3[ids.Count];
-            var cosa = mat.Color(new Color(0.24f, 0.24f, 0.26f), 0.3f);
+            var gris = mat.Color(new Color(0.24f, 0.24f, 0.26f), 0.3f);
             for (int i = 0; i < postes.Length; i++)
             {
                 // With four posts the angles are 180, 270, 360 and 450 degrees, an even spread
                 // that starts at the post on the camera side.
                 float ang = 180f + i * 360f / postes.Length;    // arrancan del que está enfrente
                 postes[i] = Quaternion.Euler(0, ang, 0) * Vector3.forward * RadioPostes;
-                Formas.Cilindro(transform, postes[i], 0.13f, AltoPoste, cosa, true);
+                Formas.Cilindro(transform, postes[i], 0.13f, AltoPoste, gris, true);
                 Formas.Cilindro(transform, postes[i] + Vector3.up * AltoPoste, 0.2f, 0.03f, plata, false);
             }
 
@@ -144,7 +144,7 @@ namespace Paseo
                 var gl = Nuevo(semilla.id);
                 if (gl == null) continue;
                 gl.enNube = true;
-                gl.w = semilla.veces;
+                gl.veces = semilla.veces;
             }
 
             // Y lo que se cuelga al entrar, uno de cada poste.
@@ -155,7 +155,7 @@ namespace Paseo
                 var gl = Nuevo(ids[i]);
                 if (gl == null) continue;
                 gl.poste = i;
-                gl.w = 1f;
+                gl.veces = 1f;
             }
 
             // The first placement snaps directly to the target, so nothing glides in from the
@@ -200,7 +200,7 @@ namespace Paseo
 
         // ---------------------------------------------------------- la nube
 
-        private float Peso(Globo g) { return Mathf.Pow(g.w + g.novedad, 1.2f); }
+        private float Peso(Globo g) { return Mathf.Pow(g.veces + g.novedad, 1.2f); }
 
         /// Llega un reenvío: se lo lleva uno de la Nube, con más chance cuanto más
         /// se reenvía y cuanto más nuevo es.
@@ -216,11 +216,11 @@ namespace Paseo
             {
                 if (!g.enNube) continue;
                 n -= Peso(g);
-                if (n <= 0) { g.w += 1f; g.pulso = 1f; reenvios++; break; }
+                if (n <= 0) { g.veces += 1f; g.pulso = 1f; reenvios++; break; }
             }
             // No crece sin tope: sigue ganando el que más se manda, pero un globo
             // que un día arrasó no gana por siempre aunque dejen de mandarlo.
-            foreach (var g in globos) if (g.enNube) g.w = Mathf.Max(0.5f, g.w * 0.995f);
+            foreach (var g in globos) if (g.enNube) g.veces = Mathf.Max(0.5f, g.veces * 0.995f);
 
             // Si sobra uno: entre los que llevan más de unos segundos arriba, el
             // que menos se reenvía baja.
@@ -230,7 +230,7 @@ namespace Paseo
                 // that new, nothing falls and the cloud stays above Capacidad for the moment.
                 Globo peor = null;
                 foreach (var g in globos)
-                    if (g.enNube && Time.time - g.llego > 5f && (peor == null || g.w < peor.w)) peor = g;
+                    if (g.enNube && Time.time - g.llego > 5f && (peor == null || g.veces < peor.veces)) peor = g;
                 if (peor != null) Caer(peor);
             }
         }
@@ -245,13 +245,13 @@ namespace Paseo
             float mejor = 1f;
             var pesos = new List<float>();
             foreach (var x in globos)
-                if (x.enNube) { mejor = Mathf.Max(mejor, x.w); pesos.Add(x.w); }
+                if (x.enNube) { mejor = Mathf.Max(mejor, x.veces); pesos.Add(x.veces); }
             pesos.Sort();
             g.enNube = true;
             g.poste = -1;
             // Starts at half the median weight of those already up, never below 1: with sorted
             // weights 1, 4, 9 the median is 4 and the start weight is 2.
-            g.w = Mathf.Max(1f, pesos.Count > 0 ? pesos[pesos.Count / 2] * 0.5f : 1f);
+            g.veces = Mathf.Max(1f, pesos.Count > 0 ? pesos[pesos.Count / 2] * 0.5f : 1f);
             // The bonus is 1.5 times the current leader, with weight 9 giving 13.5, so for a while
             // Peso favours the newcomer well above the others.
             g.novedad = mejor * 1.5f;
@@ -301,9 +301,9 @@ namespace Paseo
         public string Resumen()
         {
             var arriba = globos.FindAll(g => g.enNube);
-            arriba.Sort((a, b) => b.w.CompareTo(a.w));
+            arriba.Sort((a, b) => b.veces.CompareTo(a.veces));
             // Weights are rounded to whole numbers, so for example "a 12, b 3".
-            return string.Join(", ", arriba.ConvertAll(g => $"{g.id} {g.w:0}"));
+            return string.Join(", ", arriba.ConvertAll(g => $"{g.id} {g.veces:0}"));
         }
 
         // ------------------------------------------------------------- vista
@@ -320,30 +320,30 @@ namespace Paseo
             }
 
             float mejor = 1f;
-            int arriba = 0;
+            int puesto = 0;
             foreach (var x in globos)
                 if (x.enNube)
                 {
-                    mejor = Mathf.Max(mejor, x.w);
-                    // arriba is this sticker's rank, counting how many are heavier, or equal in
+                    mejor = Mathf.Max(mejor, x.veces);
+                    // puesto is this sticker's rank, counting how many are heavier, or equal in
                     // weight and earlier in the list; the leader gets 0.
-                    if (x != g && (x.w > g.w || (x.w == g.w && globos.IndexOf(x) < globos.IndexOf(g))))
-                        arriba++;
+                    if (x != g && (x.veces > g.veces || (x.veces == g.veces && globos.IndexOf(x) < globos.IndexOf(g))))
+                        puesto++;
                 }
             // Size follows weight relative to the leader: at a quarter of the leader's weight,
             // 0.25^0.6 ≈ 0.435 gives 0.55 + 0.8·0.435 ≈ 0.90.
-            float tam = Mathf.Lerp(0.55f, 1.35f, Mathf.Pow(Mathf.Clamp01(g.w / mejor), 0.6f));
+            float tam = Mathf.Lerp(0.55f, 1.35f, Mathf.Pow(Mathf.Clamp01(g.veces / mejor), 0.6f));
 
             // En el aire: distintos ángulos y altura para no taparse entre ellos.
             Vector3 lado = Vector3.zero;
-            if (arriba > 0)
+            if (puesto > 0)
             {
                 // The leader stays at the centre; rank 4 sits at radius 0.8·2 = 1.6, and each rank
                 // turns 137.5 degrees further, offset by giro, so neighbours spread in a spiral.
-                float r = AltoPoste * Mathf.Sqrt(arriba);
-                float ang = (arriba * 137.5f + giro) * Mathf.Deg2Rad;
+                float r = 0.8f * Mathf.Sqrt(puesto);
+                float ang = (puesto * 137.5f + giro) * Mathf.Deg2Rad;
                 lado = new Vector3(Mathf.Cos(ang) * r * 1.2f, Mathf.Sin(ang) * r * 0.72f,
-                                   Mathf.Sin(ang * 1.7f + arriba) * 0.4f);
+                                   Mathf.Sin(ang * 1.7f + puesto) * 0.4f);
             }
             // Subtracting half the size makes the top edge of each sticker hang near AltoNube
             // whatever its size.
@@ -377,9 +377,9 @@ namespace Paseo
             if (!g.enNube) { Incorporar(g); return; }
             // The rank shown uses the same heaviest-first order as Resumen, counted from 1.
             var arriba = globos.FindAll(x => x.enNube);
-            arriba.Sort((a, b) => b.w.CompareTo(a.w));
+            arriba.Sort((a, b) => b.veces.CompareTo(a.veces));
             g.pulso = 1f;
-            Ui.Mensaje($"«{g.titulo}»", $"{Mathf.RoundToInt(g.w)} reenvíos · puesto {arriba.IndexOf(g) + 1} de {arriba.Count}", 2f);
+            Ui.Mensaje($"«{g.titulo}»", $"{Mathf.RoundToInt(g.veces)} reenvíos · puesto {arriba.IndexOf(g) + 1} de {arriba.Count}", 2f);
         }
 
         public override void Tecla(Keyboard kb)
@@ -412,11 +412,11 @@ namespace Paseo
             if (Time.time >= proximoEstado)
             {
                 proximoEstado = Time.time + 0.3f;
-                Globo top = null;
+                Globo masReenviado = null;
                 foreach (var g in globos)
-                    if (g.enNube && (top == null || g.w > top.w)) top = g;
+                    if (g.enNube && (masReenviado == null || g.veces > masReenviado.veces)) masReenviado = g;
                 Ui.EstadoJuego($"En la nube {EnNube} · sueltos {globos.Count - EnNube} · reenvíos {reenvios}"
-                    + (top != null ? $" · lo más reenviado: «{top.titulo}»" : ""));
+                    + (masReenviado != null ? $" · lo más reenviado: «{masReenviado.titulo}»" : ""));
             }
         }
 
@@ -445,9 +445,8 @@ namespace Paseo
                 var objTam = Objetivo(g, out var objPos);
                 // Los de la Nube flotan un poco arriba y abajo.
                 if (g.enNube) objPos += Vector3.up * Mathf.Sin(Time.time * 0.9f + g.fase) * 0.06f;
-                // AltoPoste is also used as the smoothing time here, with movement capped at 20
-                // units per second and size change at 10.
-                g.pos = Vector3.SmoothDamp(g.pos, objPos, ref g.vel, AltoPoste, 20f, dt);
+                // Movement is capped at 20 units per second and size change at 10.
+                g.pos = Vector3.SmoothDamp(g.pos, objPos, ref g.vel, 0.8f, 20f, dt);
                 g.tam = Mathf.SmoothDamp(g.tam, objTam, ref g.tamVel, 0.6f, 10f, dt);
                 Ubicar(g);
             }

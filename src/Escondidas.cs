@@ -273,10 +273,8 @@ namespace Paseo
                 var a = e.Pieza.Foco.position - ojo;
                 if (!e.Hallado && !e.Volando && a.magnitude < 9f && Vector3.Angle(frente, a) < 22f && SeVe(ojo, e))
                 {
-                    // Copies the loop variable into a local for the lambda.
-                    var pieza = e;
                     aviso = "E · ¡Piedra libre!";
-                    return () => Hallar(pieza);
+                    return () => Hallar(e);
                 }
             }
             return null;

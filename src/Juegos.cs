@@ -113,7 +113,7 @@ namespace Paseo
             float ancho = 3.9f;
             // The sign height keeps the image's aspect: an 800×200 image gives 3.9 × 200 / 800 =
             // 0.975. Max(1, width) avoids dividing by zero.
-            float alto = ancho * letrero.height / Mathf.Max(1f, (float)letrero.width);
+            float alto = ancho * letrero.height / Mathf.Max(1f, letrero.width);
             float altura = 2.35f;
             Material metal = mat.Color(new Color(0.12f, 0.1f, 0.16f), 0.5f);
             foreach (float lado in new float[] { -1f, 1f })

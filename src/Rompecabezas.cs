@@ -205,11 +205,11 @@ namespace Paseo
                     t = go.transform,
                     destino = new Vector3(-Lado / 2 + (c + 0.5f) * ancho, Alto + 0.008f, TableroZ - Lado / 2 + (r + 0.5f) * alto)
                 };
-                int kk = perm[k];
+                int sitio = perm[k];
                 // Even shuffled slots go left and odd ones go right; each side takes every other
                 // slot.
-                int lado = (kk % 2 == 0) ? -1 : 1;
-                int fila = kk / 2;
+                int lado = (sitio % 2 == 0) ? -1 : 1;
+                int fila = sitio / 2;
                 // With more than six rows per side (n above 12) each side uses two columns.
                 int filasZona = (n + 1) / 2, anchoZona = filasZona > 6 ? 2 : 1;
                 // The x distance is 0.45, or 0.65 in the second column, plus up to 0.06 of jitter.
@@ -304,13 +304,13 @@ namespace Paseo
             float pasoX = Lado / columnas, pasoZ = Lado / filas;
             // Distance is measured from the target position, not the eased one, so a piece still
             // gliding can already snap.
-            var rr = new Vector2(f.posObj.x - f.destino.x, f.posObj.z - f.destino.z);
+            var desvio = new Vector2(f.posObj.x - f.destino.x, f.posObj.z - f.destino.z);
             // With rotation, giroObj must be a whole number of turns within 1 degree: 90 + 270 =
             // 360 passes, 90 + 180 does not.
-            bool alto = !Girar || Mathf.Abs(Mathf.DeltaAngle(f.giroObj, 0)) < 1f;
+            bool derecha = !Girar || Mathf.Abs(Mathf.DeltaAngle(f.giroObj, 0)) < 1f;
             // Snaps when closer than 0.4 of the smaller cell: with 24 pieces, 0.4 × min(0.107,
             // 0.16) ≈ 0.043. Otherwise the piece is set down a bit above its starting height.
-            if (alto && rr.magnitude < Mathf.Min(pasoX, pasoZ) * 0.4f) Encajar(f, sonar: true);
+            if (derecha && desvio.magnitude < Mathf.Min(pasoX, pasoZ) * 0.4f) Encajar(f, sonar: true);
             else f.posObj.y = Alto + 0.0005f * fichas.IndexOf(f) + 0.002f;   // el de encima, arriba cuando quedan varias iguales
         }
 

@@ -79,7 +79,7 @@ namespace Paseo
             var cromo = mat.Color(new Color(0.78f, 0.78f, 0.80f), 0.85f);
 
             // El pedestal, el cuerpo y el panel de abajo.
-            Formas.Cubo(transform, new Vector3(0f, 0.05f, 0f), new Vector3(AltoRodillos, 0.10f, 0.75f), negra); // pedestal
+            Formas.Cubo(transform, new Vector3(0f, 0.05f, 0f), new Vector3(1.20f, 0.10f, 0.75f), negra); // pedestal
             Formas.Cubo(transform, new Vector3(0f, 0.85f, 0.05f), new Vector3(1.05f, 1.50f, 0.60f), roja);          // cuerpo
             Formas.Cubo(transform, new Vector3(0f, 0.50f, -0.30f), new Vector3(0.9f, 0.22f, 0.12f), negra, false);   // panel
 
@@ -189,13 +189,13 @@ namespace Paseo
                     resultado[k] = azar.Next(Caras);
                 if (r < 0.5)   // dos iguales y una distinta
                 {
-                    // par is the reel that gets the odd face.
-                    int par = azar.Next(3);
+                    // distinto is the reel that gets the odd face.
+                    int distinto = azar.Next(3);
                     // Adding 1 plus 0 to Caras - 2 never lands back on obra. For example, with 8
                     // faces and obra 6, the values 7 to 13 mod 8 give 7 or 0 to 5.
                     int otra = (obra + 1 + azar.Next(Caras - 1)) % Caras;
                     for (int k = 0; k < 3; k++)
-                        resultado[k] = k == par ? otra : obra;
+                        resultado[k] = k == distinto ? otra : obra;
                 }
             }
 

@@ -19,7 +19,7 @@ namespace Paseo
     {
         /// <summary>
         /// Room depth; it sets the floor, side-wall and ceiling lengths, the back wall's position
-        /// at half of it, Alcance, and the duration passed to Ui.Mensaje in Recibir.
+        /// at half of it, and Alcance.
         /// </summary>
         const float Fondo = 2.6f;
 
@@ -94,10 +94,10 @@ namespace Paseo
             escrit.SetParent(transform, false);
             escrit.localPosition = new Vector3(0f, 0f, 0.8f);
 
-            var madera2 = mat.Color(new Color(0.55f, 0.4f, 0.26f), 0.25f);
-            Formas.Cubo(escrit, new Vector3(0f, 0.74f, 0f), new Vector3(1.6f, 0.05f, 0.7f), madera2);
+            var maderaEscritorio = mat.Color(new Color(0.55f, 0.4f, 0.26f), 0.25f);
+            Formas.Cubo(escrit, new Vector3(0f, 0.74f, 0f), new Vector3(1.6f, 0.05f, 0.7f), maderaEscritorio);
             foreach (float x in new[] { -0.72f, 0.72f })
-                Formas.Cubo(escrit, new Vector3(x, 0.36f, 0f), new Vector3(0.06f, 0.72f, 0.62f), madera2);
+                Formas.Cubo(escrit, new Vector3(x, 0.36f, 0f), new Vector3(0.06f, 0.72f, 0.62f), maderaEscritorio);
 
             // La caja blanca, con su cuello y su base.
             var blanco = mat.Color(new Color(0.86f, 0.84f, 0.78f), 0.3f);
@@ -169,7 +169,7 @@ namespace Paseo
             pantalla.sharedMaterial = pantallas[k];
         }
 
-        string Al(string[] lista)
+        string AlAzar(string[] lista)
         {
             // Uniform pick: azar.Next(length) gives an index from 0 to length - 1.
             return lista[azar.Next(lista.Length)];
@@ -191,10 +191,9 @@ namespace Paseo
                 return;
 
             // A quién: a la que te acaba de tocar, o si no una al azar.
-            var obras = plaza.Datos.toque.obras;
             // Returns the touch to whoever touched you last; otherwise picks a random artwork from
             // plaza.Datos.toque.obras.
-            esperando = ultimo ?? Al(obras);
+            esperando = ultimo ?? AlAzar(plaza.Datos.toque.obras);
             ultimo = null;
 
             dados++;
@@ -233,7 +232,7 @@ namespace Paseo
 
             string nombre = Titulo(quien);
             estado = devuelto ? "«" + nombre + "» te devolvió el toque" : "«" + nombre + "» te dio un toque";
-            Ui.Mensaje("¡Te dieron un toque!", estado, Fondo);
+            Ui.Mensaje("¡Te dieron un toque!", estado, 2.6f);
             Botones(true);
 
             Vibrar();
@@ -284,7 +283,7 @@ namespace Paseo
             if (esperando != null && Time.time >= responde)
                 Recibir(esperando, true);
             else if (esperando == null && Time.time - ocioso > Despabilar)
-                Recibir(Al(plaza.Datos.toque.obras), false);
+                Recibir(AlAzar(plaza.Datos.toque.obras), false);
 
             Ui.EstadoJuego(estado + "   ·   dados " + dados + " · recibidos " + recibidos);
         }

@@ -13,7 +13,7 @@ using UnityEngine;
 
 namespace Paseo {
     /// <summary>
-    /// El escenario 3: llega una migración y todos los stickers se caen del tendal al piso. «Restaurar copia»
+    /// El tendal: llega una migración y todos los stickers se caen del tendal al piso. «Restaurar copia»
     /// recupera ~60%, elegidos al azar; el resto se queda en el suelo hasta que el alumno los ubique de nuevo.
     /// Además, cada tanto se cae solo un sticker, de forma espaciada.
     /// </summary>
@@ -77,11 +77,11 @@ namespace Paseo {
             Formas.Cubo(cuerpo, Vector3.zero, new Vector3(0.46f, 0.88f, 0.07f), oscuro);
 
             foreach (string k in Pantallas) {
-                Texture2D t2;
-                Arranque.Decoracion.TryGetValue("decoracion/celular-" + k + ".png", out t2);
+                Texture2D textura;
+                Arranque.Decoracion.TryGetValue("decoracion/celular-" + k + ".png", out textura);
                 // A missing decoration texture falls back to plain white, so every key in
                 // Pantallas always has a material.
-                pantallas[k] = mat.Textura(t2 != null ? t2 : Texture2D.whiteTexture, false, 0.35f);
+                pantallas[k] = mat.Textura(textura != null ? textura : Texture2D.whiteTexture, false, 0.35f);
             }
             GameObject pant = Formas.Objeto("pantalla", cuerpo, Malla.Plano(0.40f, 0.80f), pantallas["inicio"]);
             pant.transform.localPosition = new Vector3(0, 0, -0.037f);
@@ -97,14 +97,14 @@ namespace Paseo {
             barra.gameObject.SetActive(false);
 
             // Vista al celular: la cámara queda del lado de la puerta, mirando hacia donde está el celular.
-            Vector3 el = linea + (lugar - linea) * 0.35f; el.y = 0;
-            Vector3 camPos = el + frente * 9.5f + Vector3.up * 4.6f;
+            Vector3 centroVista = linea + (lugar - linea) * 0.35f; centroVista.y = 0;
+            Vector3 camPos = centroVista + frente * 9.5f + Vector3.up * 4.6f;
             camTendal = new GameObject("Cam tendal").AddComponent<Unity.Cinemachine.CinemachineCamera>();
             var lens = Unity.Cinemachine.LensSettings.Default;
             lens.FieldOfView = 56f; lens.NearClipPlane = 0.1f; lens.FarClipPlane = 400f;
             camTendal.Lens = lens;
             camTendal.Priority = 0;
-            camTendal.transform.SetPositionAndRotation(camPos, Quaternion.LookRotation(el + Vector3.up * 1.2f - camPos));
+            camTendal.transform.SetPositionAndRotation(camPos, Quaternion.LookRotation(centroVista + Vector3.up * 1.2f - camPos));
 
             // The action must be set here so the first tap on the phone has something to invoke.
             Ofrecer("Cambiar de celular", Migrar);

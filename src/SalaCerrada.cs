@@ -205,7 +205,7 @@ namespace Paseo
         private void Agregar(Transform t, Vector3 amplitud, float velocidad, float giro, System.Random r)
         {
             flotantes.Add(new Flotante {
-                t = t, base_ = t.localPosition, amplitud = amplitud,
+                t = t, reposo = t.localPosition, amplitud = amplitud,
                 velocidad = velocidad, giro = giro, fase = (float)r.NextDouble() * 10f });
         }
 
@@ -214,7 +214,7 @@ namespace Paseo
         {
             var gris = mat.Color(new Color(0.62f, 0.62f, 0.62f), 0.1f);
             var torcido = mat.Color(new Color(0.45f, 0.45f, 0.46f), 0.1f);
-            var pregunta = mat.Color(new Color(0.55f, 0.54f, 0.52f), 0.05f);
+            var arena = mat.Color(new Color(0.55f, 0.54f, 0.52f), 0.05f);
             // A non-positive radio falls back to 4.5.
             float radio = d.radio > 0f ? d.radio : 4.5f;
             // cen is pushed 3 + radio ahead, so the disc's near edge lands at z 3, just past the
@@ -247,7 +247,7 @@ namespace Paseo
             }
 
             // arena plana en el centro
-            Formas.Objeto("arena", raiz, Malla.Disco(1.3f), pregunta).transform.localPosition =
+            Formas.Objeto("arena", raiz, Malla.Disco(1.3f), arena).transform.localPosition =
                 cen + Vector3.up * 0.06f;
 
             // las dos ondas, en la tierra: se hacen grandes y se repiten
@@ -294,7 +294,7 @@ namespace Paseo
                 float a = t * f.velocidad + f.fase;
                 // Each axis uses its own frequency (1, 1.7, 0.8) around the rest position, so the
                 // path never settles into a simple loop.
-                f.t.localPosition = f.base_ + new Vector3(
+                f.t.localPosition = f.reposo + new Vector3(
                     Mathf.Sin(a) * f.amplitud.x,
                     Mathf.Sin(a * 1.7f) * f.amplitud.y,
                     Mathf.Cos(a * 0.8f) * f.amplitud.z);
@@ -333,22 +333,22 @@ namespace Paseo
             {
                 // The height follows a 0.35 rad/s sine of ±0.25 around asomaBase − 0.95. The three
                 // tilt axes use unrelated rates, so the sway doesn't repeat quickly.
-                float dy = asomaBase - 0.95f + Mathf.Sin(t * 0.35f) * 0.25f;
+                float altura = asomaBase - 0.95f + Mathf.Sin(t * 0.35f) * 0.25f;
                 var p = asoma.localPosition;
-                asoma.localPosition = new Vector3(p.x, dy, p.z);
+                asoma.localPosition = new Vector3(p.x, altura, p.z);
                 asoma.localRotation = Quaternion.Euler(
                     Mathf.Sin(t * 0.5f) * 4f, Mathf.Sin(t * 0.27f) * 8f, Mathf.Sin(t * 0.41f) * 5f);
             }
         }
 
         /// <summary>
-        /// Per-piece animation record. base_ is the rest position, and a zero amplitud marks a
+        /// Per-piece animation record. reposo is the rest position, and a zero amplitud marks a
         /// ripple instead of a floater.
         /// </summary>
         private class Flotante
         {
             public Transform t;
-            public Vector3 base_, amplitud;
+            public Vector3 reposo, amplitud;
             public float fase, velocidad, giro;
         }
     }

@@ -437,15 +437,15 @@ namespace Paseo
             yield return new WaitForSecondsRealtime(4f);
             yield return Foto("j5-escondidas-a-buscar");
             // Se acerca a una junto a su pieza, para ver cómo se la ve.
-            Escondido a_ojo = esc.Primero();
+            Escondido escondido = esc.Primero();
             // Primero may return null, in which case the close-up and hint photos are skipped.
-            if (a_ojo != null)
+            if (escondido != null)
             {
                 // Vector3.back rotated by RotLugar and flattened gives a horizontal offset.
                 // Example: the identity rotation gives (0,0,-1), so the walker stands 5 m toward
                 // negative z from Lugar, at Lugar's height, looking at the piece's Foco.
-                Vector3 frente = a_ojo.RotLugar * Vector3.back; frente.y = 0;
-                rec.ColocarCaminanteEn(a_ojo.Lugar + frente.normalized * 5f, a_ojo.Pieza.Foco.position);
+                Vector3 frente = escondido.RotLugar * Vector3.back; frente.y = 0;
+                rec.ColocarCaminanteEn(escondido.Lugar + frente.normalized * 5f, escondido.Pieza.Foco.position);
                 yield return new WaitForSecondsRealtime(2f);
                 yield return Foto("j5-escondidas-a-la-vista");
                 esc.Pista();
@@ -594,7 +594,7 @@ namespace Paseo
                 var ca = new NavMeshPath();
                 // When no path is found the corner list is empty, so the line reports 0 m and 0 %.
                 NavMesh.CalculatePath(a.position, b.position, NavMesh.AllAreas, ca);
-                float total = 0, sobrePasto = 0;
+                float total = 0, sobreBaldosas = 0;
                 for (int i = 1; i < ca.corners.Length; i++)
                 {
                     Vector3 p = ca.corners[i - 1], q = ca.corners[i];
@@ -607,14 +607,14 @@ namespace Paseo
                     for (int t = 0; t < trozitos; t++)
                         if (NavMesh.SamplePosition(Vector3.Lerp(p, q, (t + .5f) / trozitos),
                                 out var h, 0.35f, 1 << 4))
-                            sobrePasto += tramo / trozitos;
+                            sobreBaldosas += tramo / trozitos;
                     total += tramo;
                 }
                 // The percentage divides by at least 0.01, so an empty path does not divide by
                 // zero.
                 Anotar($"navegación con pasto a costo {c}: {total:0} m " +
                        $"(en línea recta {Vector3.Distance(a.position, b.position):0} m), " +
-                       $"{100 * sobrePasto / Mathf.Max(.01f, total):0} % sobre baldosas");
+                       $"{100 * sobreBaldosas / Mathf.Max(.01f, total):0} % sobre baldosas");
             }
             // Restores the saved cost, since the loop's last pass leaves area 0 at cost 1 for the
             // rest of the run.
@@ -789,7 +789,7 @@ namespace Paseo
                 yield return new WaitForSecondsRealtime(4f);
                 yield return Foto("libre-3-caminando");
 
-                // Paso 2: los ojos en el tronco, mirados de frente desde cerca.
+                // Los ojos en el tronco, mirados de frente desde cerca.
                 Mirador mirador = bosque.GetComponent<Mirador>();
                 // HayOjos gives the trunk position and a height; the walker is placed 3.2 m from
                 // the trunk toward the stop's centre and looks at that height on the trunk.

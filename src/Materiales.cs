@@ -150,8 +150,7 @@ namespace Paseo
             var go = new GameObject(nombre);
             go.transform.SetParent(padre, false);
             go.AddComponent<MeshFilter>().sharedMesh = malla;
-            var mr = go.AddComponent<MeshRenderer>();
-            mr.sharedMaterials = mats; // sharedMaterials: evita instanciar los materiales
+            go.AddComponent<MeshRenderer>().sharedMaterials = mats; // sharedMaterials: evita instanciar los materiales
             return go;
         }
 

@@ -1,4 +1,4 @@
-// Las paradas según su tipo (trabajo 10) y el umbral (trabajo 11), como las recorre
+// Las paradas según su tipo y el umbral, como las recorre
 // quien visita: la barra de salas, los botones y los clics.
 using System.Collections.Generic;
 using System.Linq;
